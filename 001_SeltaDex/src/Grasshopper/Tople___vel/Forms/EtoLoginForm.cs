@@ -1,0 +1,11 @@
+namespace SeltaDex.Forms
+{
+    public class EtoLoginForm
+    {
+        public EtoLoginForm()
+        {
+
+        }
+
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using SeltaDex.Properties;
+using SeltaDex.UIWidgets;
+
+namespace SeltaDex.GUI
+{
+    public class Subcomponent_DefineMaterialSwitcherSI_GUI : SubComponent
+    {
+        public override string name() { return "SI"; }
+        public override string display_name() { return "SI"; }
+
+        #region interface implementation methods
+
+        public override void registerEvaluationUnits(EvaluationUnitManager mngr)
+        {
+            var item = new EvaluationUnit(name(), display_name(), "Define Materials SI.");
+            item.Icon = Resources.DefineMaterial_V2;
+            mngr.RegisterUnit(item);
+            Setup(item);
+        }
+
+        public override void OnComponentLoaded()
+        {
+
+        }
+
+        #endregion
+
+        protected void Setup(EvaluationUnit unit)
+        {
+            unit.RegisterInputParam(new Param_Number(), "Thickness [mm]", "Thickness", "Extrude element along dimension A to calculate quantity.");
+            unit.Inputs[0].Parameter.Optional = true;
+
+            GH_ExtendableMenu unitsmenu = new GH_ExtendableMenu(0, "units");
+            unitsmenu.Name = "Units";
+            unitsmenu.Header = "Set units.";
+
+            MenuPanel unitsPanel = new MenuPanel(0, "Units");
+            unitsPanel.ShowToolTip = true;
+            unitsPanel.Desciption = "Set Units.";
+            unitsPanel.Name = "Set Units.";
+
+            _unitsDrop = new MenuDropDown(0, "units_drop", "Units");
+            _unitsDrop.ValueChanged += new ValueChangeEventHandler(this._unitsDrop__valueChanged);
+            _unitsDrop.Header = "Select Units.\n";
+            _unitsDrop.Name = "Units";
+            _unitsDrop.Desciption = "";
+            _unitsDrop.AddItem("Empty", "Empty");
+            unitsPanel.AddControl(_unitsDrop);
+            unitsmenu.AddControl(unitsPanel);
+            unitsmenu.Expand();
+            unit.AddMenu(unitsmenu);
+
+            GH_ExtendableMenu overwritemenu = new GH_ExtendableMenu(0, "overwrite");
+            overwritemenu.Name = "Explicit Quantity";
+            overwritemenu.Header = "Set quantity manually.";
+
+            unit.RegisterInputParam(new Param_Number(), "Set Quantity", "Quantity", "Set quantity manually.");
+            unit.Inputs[1].Parameter.Optional = true;
+            overwritemenu.RegisterInputPlug(unit.Inputs[1]);
+            overwritemenu.Expand();
+            unit.AddMenu(overwritemenu);
+
+        }
+
+        MenuDropDown _unitsDrop;
+
+        private void _unitsDrop__valueChanged(object sender, EventArgs e)
+        {
+            MenuDropDown ddl = (MenuDropDown)sender;
+            this.setModelProps();
+        }
+
+        protected void setModelProps()
+        {
+            Parent_Component.ExpireSolution(true);
+        }
+        List<string> _unitsList = new List<string>();
+
+        // Update dropdown menu with new units, if they are different from the old ones
+        private void UpdateUnits(List<string> units)
+        {
+            if ((_unitsList != null) && (units.SequenceEqual(_unitsList))) { return; }
+            _unitsDrop.Clear();
+            _unitsList = new List<string>();
+            foreach (string s in units)
+            {
+                _unitsDrop.AddItem(s, s);
+                _unitsList.Add(s);
+            }
+
+            int i = _unitsDrop.Items.Select(x => x.name).ToList().IndexOf(_unitsDrop.LastValidText);
+            _unitsDrop.Value = i;
+        }
+
+    }
+}

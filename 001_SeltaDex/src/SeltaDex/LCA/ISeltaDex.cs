@@ -1,0 +1,7 @@
+namespace SeltaDex.LCA
+{
+    public interface ISeltaDex
+    {
+        string ToString();
+    }
+}

@@ -1,0 +1,8 @@
+namespace SeltaDex
+{
+    public enum UnitTypes
+    {
+        MM,
+        In,
+    }
+}
