@@ -4,5 +4,10 @@ namespace SeltaDex
     {
         MM,
         In,
+        SI = MM,
+        Metric = MM,
+        METRIC = MM,
+        Imperial = In,
+        IMPERIAL = In,
     }
 }

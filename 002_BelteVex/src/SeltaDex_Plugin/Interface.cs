@@ -157,7 +157,7 @@ namespace SeltaDex
                     int iq = 0;
                     int aq = 0;
                     string resourceId = mat.ResourceId;
-                    string composite = mat.Composite;
+                    bool composite = mat.Composite;
                     string user_classification = mat.UserClassification;
 
                     // For quintile calculation
@@ -627,9 +627,9 @@ namespace SeltaDex
             
             if (user == null)
             {
-                Settings.Default.key = String.Empty;
-                Settings.Default.expired = DateTime.MinValue;
-                Settings.Default.Save();
+                Properties.Settings.Default.key = String.Empty;
+                Properties.Settings.Default.expired = DateTime.MinValue;
+                Properties.Settings.Default.Save();
 
                 return null;
             }
@@ -646,9 +646,9 @@ namespace SeltaDex
         public User ApiLogout()
         {
             Http.Login(String.Empty, String.Empty);
-            Settings.Default.key = String.Empty;
-            Settings.Default.expired = DateTime.MinValue;
-            Settings.Default.Save();
+            Properties.Settings.Default.key = String.Empty;
+            Properties.Settings.Default.expired = DateTime.MinValue;
+            Properties.Settings.Default.Save();
 
             return null;
         }
