@@ -1,4 +1,3 @@
-using CommonUtils;
 using Grasshopper.Kernel.Types;
 using SeltaDex.LCA;
 using SeltaDex.Properties;

@@ -8,7 +8,6 @@ using Rhino.Geometry;
 
 using SeltaDex.LCA;
 using System.Drawing;
-using SeltaDex.Constructions;
 using SeltaDex.UIWidgets;
 using SeltaDex.Utilities;
 using SeltaDex.HelperLibraries;

@@ -1,5 +1,4 @@
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
 
@@ -54,16 +53,16 @@ namespace SeltaDex.Deprecated
         {
             EvaluationUnit materialEU = new EvaluationUnit("Material", "Mat", "Material for the Life Cycle Analysis.", null);
             mngr.RegisterUnit(materialEU);
-            GH_ExtendableMenu menu = new GH_ExtendableMenu(GH_Palette.Normal, "units");
+            GH_ExtendableMenu menu = new GH_ExtendableMenu(0, "units");
             menu.Name = "Units";
             menu.Header = "Set units.";
 
-            MenuPanel setUnits = new MenuPanel(GH_Palette.Normal, "Units");
+            MenuPanel setUnits = new MenuPanel(0, "Units");
             setUnits.ShowToolTip = true;
             setUnits.Desciption = "Set Units.";
             setUnits.Name = "Set Units.";
 
-            _unitsDrop = new MenuDropDown(GH_Palette.Normal, "units_drop", "Units");
+            _unitsDrop = new MenuDropDown(0, "units_drop", "Units");
             _unitsDrop.ValueChanged += _unitsDrop__valueChanged;
             _unitsDrop.Header = "Select Units.\n";
             _unitsDrop.Name = "Units";
@@ -74,7 +73,7 @@ namespace SeltaDex.Deprecated
             menu.Expand();
             materialEU.AddMenu(menu);
 
-            GH_ExtendableMenu menu2 = new GH_ExtendableMenu(GH_Palette.Normal, "overwrite");
+            GH_ExtendableMenu menu2 = new GH_ExtendableMenu(0, "overwrite");
             menu2.Name = "Explicit Quantity";
             menu2.Header = "Set quantity manually.";
 

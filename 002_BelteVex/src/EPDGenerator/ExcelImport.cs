@@ -15,6 +15,7 @@ namespace SeltaDex
             using (MemoryStream ms = new MemoryStream())
             {
                 stream.CopyTo(ms);
+                ms.Position = 0;
                 IWorkbook workbook = new HSSFWorkbook(ms);
                 using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                 {
@@ -29,6 +30,7 @@ namespace SeltaDex
             using (MemoryStream ms = new MemoryStream())
             {
                 stream.CopyTo(ms);
+                ms.Position = 0;
                 var workbook = new HSSFWorkbook(ms);
                 var sheet = workbook.GetSheetAt(0);
 
@@ -113,6 +115,7 @@ namespace SeltaDex
             using (MemoryStream ms = new MemoryStream())
             {
                 stream.CopyTo(ms);
+                ms.Position = 0;
 
                 // HSSF for xls files, XSSF for xlsx files
                 XSSFWorkbook workbook = null;

@@ -8,7 +8,6 @@ using SeltaDex.GUI;
 using SeltaDex.LCA;
 using SeltaDex.Properties;
 using SeltaDex.UIWidgets;
-using Rhino.FileIO;
 
 namespace SeltaDex.Utilities
 {

@@ -8,7 +8,6 @@ using Rhino.Geometry;
 using SeltaDex.Utilities;
 using SeltaDex.LCA;
 using SeltaDex.UIWidgets;
-using SeltaDex.Subcomponents;
 
 
 namespace SeltaDex.GUI

@@ -8,7 +8,8 @@ namespace SeltaDex.UIWidgets
     public enum WidgetChannel
     {
         Object = 0,
-        Overlay = 1
+        Overlay = 1,
+        Background = 2
     }
 
 }

@@ -9,7 +9,6 @@ using SeltaDex.UIWidgets;
 using SeltaDex.GUI;
 using SeltaDex.LCA;
 using System.Runtime;
-using SeltaDex.APIModels;
 using SeltaDex.HelperLibraries;
 using SeltaDex.Properties;
 using Grasshopper.GUI.HTML;

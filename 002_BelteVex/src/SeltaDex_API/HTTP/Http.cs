@@ -56,30 +56,32 @@ namespace SeltaDex
         public static void getConfig()
         {
             installationtoken = getInstallationToken();
+            string server = readConfig.getConfigByKey("server_url");
+            if (server == "") server = "https://carbonapp.example";
 
-            login_url = "https://carbonapp.example/app/api/login";
+            login_url = server + "/app/api/login";
 
-            browser_url = "https://carbonapp.example/app/sec/importMapper";
+            browser_url = server + "/app/sec/importMapper";
 
-            benchmark_url = "https://carbonapp.example/app/dumpIndicatorBenchmarks";
+            benchmark_url = server + "/app/dumpIndicatorBenchmarks";
 
-            upload_url = "https://carbonapp.example/app/api/startCalculationRequest";
+            upload_url = server + "/app/api/startCalculationRequest";
 
-            results_url = "https://carbonapp.example/app/api/getCalculationResults";
+            results_url = server + "/app/api/getCalculationResults";
 
             help_url = "https://carbonapp.example/premium-support-for-customers";
 
-            materials_url = "https://carbonapp.example/app/importMappingFile";
+            materials_url = server + "/app/importMappingFile";
 
-            benchmark2_url = "https://carbonapp.example/app/api/getBenchmarks";
+            benchmark2_url = server + "/app/api/getBenchmarks";
 
-            material_details = "https://carbonapp.example/app/sec/util/sourceListingExternal";
+            material_details = server + "/app/sec/util/sourceListingExternal";
 
-            resource_url = "https://carbonapp.example/app/api/getResourceLibrary?dataCategory=fullResourceList";
+            resource_url = server + "/app/api/getResourceLibrary?dataCategory=fullResourceList";
 
             errString = readConfig.getConfigByKey("errormessage");
 
-            errAddress = "\"https://carbonapp.example/app/sec/importMapper?applicationId=IFC&importMapperId=IFCFromSimpleBIM\"";
+            errAddress = "\"" + server + "/app/sec/importMapper?applicationId=IFC&importMapperId=IFCFromSimpleBIM\"";
         }
 
         public static string startHttpTask(string filePath, string fileName, string version, string pluginVersion)
@@ -711,7 +713,7 @@ namespace SeltaDex
                     string URL = resource_url + ToQueryString(data);
 
                     RestRequest request = new RestRequest();
-                    RestClient client = new RestClient("https://carbonapp.example/app/api/getResourceLibrary?dataCategory=fullResourceList&bearerToken=" + user.Token);
+                    RestClient client = new RestClient(URL);
 
                     request = new RestRequest();
 
@@ -761,9 +763,9 @@ namespace SeltaDex
             string os = Registry.LocalMachine.OpenSubKey(productName).GetValue("ProductName").ToString() ?? "0";
 
             string ipRetVal = string.Empty;
-            string ip = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault().ToString() ?? "0";
+            string ip = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault()?.ToString() ?? "0";
 
-            string physAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault().ToString() ?? "0";
+            string physAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault()?.ToString() ?? "0";
 
             string descriptor = "country=" + country.TwoLetterISORegionName + "&lang=" + language + "&os=" + os + "&ip=" + ip + "&mac=" + physAddress;
             byte[] tokenAsBytes = ASCIIEncoding.ASCII.GetBytes(descriptor);

@@ -1,7 +1,6 @@
 using System.Drawing;
 
 using Grasshopper.GUI.Canvas;
-using Grasshopper.GUI.Widgets;
 
 using System;
 

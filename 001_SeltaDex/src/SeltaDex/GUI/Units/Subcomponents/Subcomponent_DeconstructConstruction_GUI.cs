@@ -1,5 +1,6 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using SeltaDex.LCA;
 using SeltaDex.Properties;
 using SeltaDex.UIWidgets;
 
@@ -46,6 +47,36 @@ namespace SeltaDex.GUI
             unit.RegisterOutputParam(new Param_Integer(), "Absolute Share Quintile", "Abs Quint", "Absolute Share Quintile for LCA Construction.");
             unit.RegisterOutputParam(new Param_String(), "Warnings", "Warnings", "Warnings from LCA Calculation.");
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            GH_SeltaDex lca_gh = null;
+            DA.GetData(0, ref lca_gh);
+            Construction construction = lca_gh?.Value as Construction;
+
+            if (construction == null)
+            {
+                msg = "Provide a valid LCA Construction.";
+                return;
+            }
+
+            DA.SetDataList(0, construction.Elements);
+            DA.SetData(1, construction.GeometryBase);
+            DA.SetData(2, construction.ComponentQuantity);
+            DA.SetData(3, construction.ComponentUnits);
+            DA.SetData(4, construction.Class);
+            DA.SetData(5, construction.Comment);
+            DA.SetData(6, construction.Status);
+            DA.SetData(7, construction.ResultAbsolute);
+            DA.SetData(8, construction.ResultByVolume);
+            DA.SetData(9, construction.ResultShare);
+            DA.SetData(10, (int)construction.IntensityQuintile);
+            DA.SetData(11, (int)construction.AbsoluteShareQuintile);
+            DA.SetData(12, construction.Warnings);
         }
 
     }

@@ -1,5 +1,6 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using SeltaDex.LCA;
 using SeltaDex.Properties;
 using SeltaDex.UIWidgets;
 
@@ -40,6 +41,30 @@ namespace SeltaDex.GUI
             unit.RegisterOutputParam(new Param_String(), "Material", "Material", "material subtype related to profile.");
             unit.RegisterOutputParam(new Param_String(), "Type", "Type", "material type related to profile.");
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            GH_SeltaDex lca_gh = null;
+            DA.GetData(0, ref lca_gh);
+            LCAProfile profile = lca_gh?.Value as LCAProfile;
+
+            if (profile == null)
+            {
+                msg = "Provide a valid LCA Profile.";
+                return;
+            }
+
+            DA.SetData(0, profile.FullName);
+            DA.SetDataList(1, profile.AllowedUnits);
+            DA.SetData(2, profile.EPD_Program);
+            DA.SetDataList(3, profile.Data);
+            DA.SetData(4, profile.Country);
+            DA.SetData(5, profile.SubType);
+            DA.SetData(6, profile.Type);
         }
 
     }

@@ -1,5 +1,6 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using SeltaDex.LCA;
 using SeltaDex.Properties;
 using SeltaDex.UIWidgets;
 
@@ -38,6 +39,28 @@ namespace SeltaDex.GUI
             unit.RegisterOutputParam(new Param_String(), "Units", "Units", "Units attribute of Material.");
             unit.RegisterOutputParam(new Param_Number(), "Thickness", "Thickness", "Thickness attribute of Material.");
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            GH_SeltaDex lca_gh = null;
+            DA.GetData(0, ref lca_gh);
+            Material material = lca_gh?.Value as Material;
+
+            if (material == null)
+            {
+                msg = "Provide a valid LCA Material.";
+                return;
+            }
+
+            DA.SetData(0, material.Resource);
+            DA.SetData(1, material.GeometryBase);
+            DA.SetData(2, material.Quantity);
+            DA.SetData(3, material.Units);
+            DA.SetData(4, material.Thickness);
         }
 
     }

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+using SeltaDex.LCA;
 using SeltaDex.Properties;
 using SeltaDex.UIWidgets;
 
@@ -95,6 +98,95 @@ namespace SeltaDex.GUI
 
             int i = _unitsDrop.Items.Select(x => x.name).ToList().IndexOf(_unitsDrop.LastValidText);
             _unitsDrop.Value = i;
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Error;
+
+            GH_SeltaDex lca_gh = null;
+            DA.GetData(0, ref lca_gh);
+            LCAProfile lca_profile = lca_gh?.Value as LCAProfile;
+
+            if (lca_profile == null)
+            {
+                msg = "Provide valid LCA Profile.";
+                return;
+            }
+
+            UpdateUnits(lca_profile.AllowedUnits);
+
+            IGH_GeometricGoo geometricGoo = null;
+            DA.GetData(1, ref geometricGoo);
+
+            Material material = new Material(lca_profile);
+            material.Units = _unitsDrop.Items[_unitsDrop.Value].name;
+            material.GeometryBase = GetGeometry(geometricGoo);
+            material.UnitTypes = UnitTypes.SI;
+
+            double quantity = 0;
+            double thickness = 0;
+            bool hasThickness = DA.GetData(2, ref thickness);
+
+            // The explicit quantity wins over the quantity of the geometry (thickness in mm)
+            if (DA.GetData(3, ref quantity))
+            {
+                material.Quantity = quantity;
+                if (hasThickness && material.Units != "m2")
+                {
+                    msg = "Thickness will be ignored.";
+                    level = GH_RuntimeMessageLevel.Warning;
+                }
+            }
+            else
+            {
+                material.Quantity = GeometryQuantity(material.GeometryBase, material.Units, thickness / 1000);
+            }
+
+            if (hasThickness && material.Units == "m2")
+                material.Thickness = thickness;
+
+            if (material.Quantity == 0 || material.Units == "")
+            {
+                msg = "Missing input parameters. Provide Rhino geometry or explicit quantity.";
+                level = GH_RuntimeMessageLevel.Error;
+                return;
+            }
+
+            DA.SetData(0, material);
+        }
+
+        // The Rhino geometry held by the geometry input
+        internal static GeometryBase GetGeometry(IGH_GeometricGoo goo)
+        {
+            return (goo as GH_Brep)?.Value ?? (goo as GH_Surface)?.Value ?? (GeometryBase)(goo as GH_Mesh)?.Value;
+        }
+
+        // Quantity in m2 or m3 of geometry modelled in metres: the area, the volume of a closed one or its area x thickness [m]
+        internal static double GeometryQuantity(GeometryBase geometry, string units, double thickness)
+        {
+            Brep brep = geometry is Surface ? ((Surface)geometry).ToBrep() : geometry as Brep;
+            Mesh mesh = geometry as Mesh;
+
+            if (brep == null && mesh == null)
+                return 0;
+
+            double area = brep != null ? AreaMassProperties.Compute(brep).Area : AreaMassProperties.Compute(mesh).Area;
+
+            switch (units.ToLower())
+            {
+                case "m2":
+                    return area;
+                case "m3":
+                    if (brep != null && brep.IsSolid)
+                        return VolumeMassProperties.Compute(brep).Volume;
+                    if (mesh != null && mesh.IsClosed)
+                        return VolumeMassProperties.Compute(mesh).Volume;
+                    return area * thickness;
+                default:
+                    return 0;
+            }
         }
 
     }
