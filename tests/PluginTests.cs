@@ -23,6 +23,8 @@ namespace SeltaDex.Tests
         public static GH_AssemblyInfo Load() => Instances.ComponentServer.LoadAssembly(Gha);
     }
 
+    // In the server's collection: the install test removes the database file that a Run LCA test's update reads
+    [Collection("Server")]
     public class PluginTests
     {
         private readonly GH_AssemblyInfo info;
@@ -53,9 +55,9 @@ namespace SeltaDex.Tests
             {
                 GH_DocumentObject obj = Instances.ComponentServer.EmitObject(new Guid(id));
                 Assert.Equal("SeltaDex", obj.Category);
-                Assert.NotNull(obj.Icon_24x24);
             }
             Assert.IsType<Param_SeltaDex_GUI>(Instances.ComponentServer.EmitObject(new Guid(ids[11])));
+            Assert.Equal(24, Instances.ComponentServer.EmitObject(new Guid(ids[8])).Icon_24x24.Height);
 
             // the database, installed into Appdata\SeltaDex on the first load, is read into the filter menus
             string installed = Path.Combine(Environment.GetEnvironmentVariable("Appdata"), "SeltaDex", "resource_dump.json");

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
-using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
 
 namespace SeltaDex.UIWidgets
