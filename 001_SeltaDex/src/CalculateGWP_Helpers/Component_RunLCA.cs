@@ -282,7 +282,7 @@ namespace SeltaDex.HelperLibraries
 
                     int quantityMultiplier = (components[idx].Elements[j].Units == "ton") ? 1000 : 1;
                     components[idx].ResultAbsolute += (result.ResultByUnit * components[idx].Elements[j].Quantity * quantityMultiplier);
-                    gross_volume += (components[idx].ResultAbsolute / result.ResultByVolume);
+                    gross_volume += (result.ResultByUnit * components[idx].Elements[j].Quantity * quantityMultiplier / result.ResultByVolume);
 
                     if (result.ResultStatus != "SUCCESS")
                     {

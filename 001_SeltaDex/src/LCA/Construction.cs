@@ -89,7 +89,7 @@ namespace SeltaDex.LCA
 
         public int Index { get; set; }
 
-        public Guid Id { get; }
+        public Guid Id { get; set; }
 
         public string ComponentUnits { get; set; }
 

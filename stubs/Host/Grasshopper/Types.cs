@@ -346,9 +346,11 @@ namespace Grasshopper.Kernel.Types
         public override IGH_Goo Duplicate() => new GH_Point(m_value);
     }
 
-    /// <summary>Host part: the plain goo of a value, as a param without a preferred cast receives it.</summary>
-    internal static class GH_Convert
+    /// <summary>The plain goo of a value, as a param without a preferred cast receives it.</summary>
+    public static class GH_Convert
     {
+        public static IGH_GeometricGoo ToGeometricGoo(object data) => ToGoo(data) as IGH_GeometricGoo;
+
         public static IGH_Goo ToGoo(object data)
         {
             switch (data)

@@ -403,7 +403,6 @@ namespace SeltaDex.GUI
             if (DA.GetData<string>(0, ref searchString))
             {
                 HelperLibraries.Component_LCAProfile.SearchResources(ref _resources, searchString);
-                flag = false;
 
                 updateResources(out msg, false);
             }

@@ -638,7 +638,7 @@ namespace SeltaDex.GUI
             this._displayTags = this._component_units;
             break;
           case 2:
-            this._displayTags = this._component_classes;
+            this._displayTags = this._component_classes.ToList<string>();
             break;
           case 3:
             this._displayTags = this._component_resultAbsolute.Select<double, string>((Func<double, string>) (dbl => Math.Round(dbl, 0).ToString())).ToList<string>();

@@ -521,7 +521,7 @@ namespace SeltaDex.Deprecated
                 }
 
                 _component_ids.Add(lca_Comp.Id);
-                _component_geometry.Add(lca_Comp.GeometryBaseOLD);
+                _component_geometry.Add(GH_Convert.ToGeometricGoo(lca_Comp.GeometryBase));
 
                 _component_classes.Add(lca_Comp.Class);
 
