@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Types;
 using SeltaDex.LCA;
 using SeltaDex.Properties;
 using SeltaDex.UIWidgets;
@@ -102,61 +101,17 @@ namespace SeltaDex.GUI
 
         public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
         {
-            msg = "";
-            level = GH_RuntimeMessageLevel.Error;
-
-            GH_SeltaDex lca_gh = null;
-            DA.GetData(0, ref lca_gh);
-            LCAProfile lca_profile = lca_gh?.Value as LCAProfile;
+            LCAProfile lca_profile = Subcomponent_DefineMaterialSwitcherSI_GUI.GetProfile(DA, out msg, out level);
 
             if (lca_profile == null)
-            {
-                msg = "Provide valid LCA Profile.";
                 return;
-            }
 
             UpdateUnits(lca_profile.AllowedUnits);
 
-            IGH_GeometricGoo geometricGoo = null;
-            DA.GetData(1, ref geometricGoo);
-
-            // The drop-down shows the imperial names of the profile's metric units
-            Material material = new Material(lca_profile);
-            material.Units = _unitsDrop.Items[_unitsDrop.Value].name;
-            material.GeometryBase = Subcomponent_DefineMaterialSwitcherSI_GUI.GetGeometry(geometricGoo);
-            material.UnitTypes = UnitTypes.Imperial;
+            // The drop-down shows the imperial names of the profile's metric units; thickness in inches
             string metricUnits = _unitsList[_unitsDrop.Value].ToLower();
-
-            double quantity = 0;
-            double thickness = 0;
-            bool hasThickness = DA.GetData(2, ref thickness);
-
-            // The explicit quantity wins; the model's quantities are metric (thickness in inches)
-            if (DA.GetData(3, ref quantity))
-            {
-                material.Quantity = quantity;
-                if (hasThickness && metricUnits != "m2")
-                {
-                    msg = "Thickness will be ignored.";
-                    level = GH_RuntimeMessageLevel.Warning;
-                }
-            }
-            else
-            {
-                material.Quantity = Subcomponent_DefineMaterialSwitcherSI_GUI.GeometryQuantity(material.GeometryBase, metricUnits, thickness * 0.0254) * _imperialconversiondictionary[metricUnits];
-            }
-
-            if (hasThickness && metricUnits == "m2")
-                material.Thickness = thickness;
-
-            if (material.Quantity == 0 || material.Units == "")
-            {
-                msg = "Missing input parameters. Provide Rhino geometry or explicit quantity.";
-                level = GH_RuntimeMessageLevel.Error;
-                return;
-            }
-
-            DA.SetData(0, material);
+            Subcomponent_DefineMaterialSwitcherSI_GUI.DefineMaterial(DA, lca_profile, _unitsDrop.Items[_unitsDrop.Value].name, metricUnits, UnitTypes.Imperial,
+                                                                    0.0254, _imperialconversiondictionary[metricUnits], ref msg, ref level);
         }
 
 

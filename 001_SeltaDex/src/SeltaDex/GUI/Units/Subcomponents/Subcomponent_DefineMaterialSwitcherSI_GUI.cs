@@ -102,6 +102,21 @@ namespace SeltaDex.GUI
 
         public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
         {
+            LCAProfile lca_profile = GetProfile(DA, out msg, out level);
+
+            if (lca_profile == null)
+                return;
+
+            UpdateUnits(lca_profile.AllowedUnits);
+
+            // Thickness in mm
+            string units = _unitsDrop.Items[_unitsDrop.Value].name;
+            DefineMaterial(DA, lca_profile, units, units, UnitTypes.SI, 0.001, 1, ref msg, ref level);
+        }
+
+        // The LCA Profile of input 0, else the message that it is missing
+        internal static LCAProfile GetProfile(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
             msg = "";
             level = GH_RuntimeMessageLevel.Error;
 
@@ -110,30 +125,32 @@ namespace SeltaDex.GUI
             LCAProfile lca_profile = lca_gh?.Value as LCAProfile;
 
             if (lca_profile == null)
-            {
                 msg = "Provide valid LCA Profile.";
-                return;
-            }
 
-            UpdateUnits(lca_profile.AllowedUnits);
+            return lca_profile;
+        }
 
+        // Sets the material of the profile in the given units: the explicit quantity wins over the quantity of the geometry,
+        // which is modelled in metres and taken in the metric units, then converted
+        internal static void DefineMaterial(IGH_DataAccess DA, LCAProfile lca_profile, string units, string metricUnits, UnitTypes unitTypes,
+                                            double thicknessToMetres, double conversion, ref string msg, ref GH_RuntimeMessageLevel level)
+        {
             IGH_GeometricGoo geometricGoo = null;
             DA.GetData(1, ref geometricGoo);
 
             Material material = new Material(lca_profile);
-            material.Units = _unitsDrop.Items[_unitsDrop.Value].name;
+            material.Units = units;
             material.GeometryBase = GetGeometry(geometricGoo);
-            material.UnitTypes = UnitTypes.SI;
+            material.UnitTypes = unitTypes;
 
             double quantity = 0;
             double thickness = 0;
             bool hasThickness = DA.GetData(2, ref thickness);
 
-            // The explicit quantity wins over the quantity of the geometry (thickness in mm)
             if (DA.GetData(3, ref quantity))
             {
                 material.Quantity = quantity;
-                if (hasThickness && material.Units != "m2")
+                if (hasThickness && metricUnits != "m2")
                 {
                     msg = "Thickness will be ignored.";
                     level = GH_RuntimeMessageLevel.Warning;
@@ -141,10 +158,10 @@ namespace SeltaDex.GUI
             }
             else
             {
-                material.Quantity = GeometryQuantity(material.GeometryBase, material.Units, thickness / 1000);
+                material.Quantity = GeometryQuantity(material.GeometryBase, metricUnits, thickness * thicknessToMetres) * conversion;
             }
 
-            if (hasThickness && material.Units == "m2")
+            if (hasThickness && metricUnits == "m2")
                 material.Thickness = thickness;
 
             if (material.Quantity == 0 || material.Units == "")
