@@ -138,12 +138,15 @@ namespace SeltaDex.Tests
         [Fact]
         public void DefineMaterial_takes_the_wired_profile_its_units_and_the_quantity_of_a_mesh()
         {
-            GH_Component select = Place(Select), define = Place(Define), old = Place(DefineOld);
+            GH_Component select = Place(Select), define = Place(Define), old = Place(DefineOld), create = Place(Create), analyze = Place(Analyze);
+            Mesh open = Box(2, 3, 4, false);
             select.Params.Input[0].SetPersistentData("mineral wool");
             define.Params.Input[0].AddSource(select.Params.Output[0]);
             old.Params.Input[0].AddSource(select.Params.Output[0]);
             define.Params.Input[1].SetPersistentData(Box(2, 3, 4));
-            old.Params.Input[1].SetPersistentData(Box(2, 3, 4, false));
+            old.Params.Input[1].SetPersistentData(open);
+            create.Params.Input[0].AddSource(old.Params.Output[0]);
+            ((GH_SwitcherComponent)analyze).EvalUnits.Units[0].Inputs[0].Parameter.AddSource(create.Params.Output[0]);
             old.Params.Input[2].SetPersistentData(0.2);
             Solve();
 
@@ -163,6 +166,7 @@ namespace SeltaDex.Tests
             material = (Material)Out(old).Single();
             Assert.Equal(1.2, material.Quantity, 4);
             Assert.Equal("m3", material.Units);
+            Assert.Same(open, Out(analyze, 1).Single()); // the older version's geometry is the construction's Base Geometry
         }
 
         [Fact]

@@ -163,6 +163,7 @@ namespace SeltaDex.Deprecated
             if(geometricGoo != null)
             {
                 material.GeometryBaseOLD = geometricGoo;
+                material.GeometryBase = Subcomponent_DefineMaterialSwitcherSI_GUI.GetGeometry(geometricGoo);
 
                 if (DA.GetData(3, ref quantity))
                 {
