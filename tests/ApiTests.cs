@@ -5,6 +5,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace SeltaDex.Tests
@@ -56,9 +57,12 @@ namespace SeltaDex.Tests
             brick.Solidity = 80;
             brick.Comment = "outer leaf";
             brick.ExtraInfo.Add("FireRating", "EI60");
+            brick.Warning = "check the mortar";
+            brick.IsValidThickness = true;
             MaterialInfo board = Material("INTERNAL WALL", "gypsum_board_generic_se", "Gypsum plasterboard 13 mm, generic", 25, "M2", 13);
+            MaterialInfo copy = new MaterialInfo(brick); // as the sheet's callers copy a material
 
-            Assert.Equal("success", new ExcelExport().FillSheet("imperial", new List<MaterialInfo> { brick, board }, "Tests", new List<string> { "FireRating" }, 1200, UnitTypes.Imperial));
+            Assert.Equal("success", new ExcelExport().FillSheet("imperial", new List<MaterialInfo> { copy, board }, "Tests", new List<string> { "FireRating" }, 1200, UnitTypes.Imperial));
             List<CalculationResult2> rows = ReadSheet("imperial");
 
             Assert.Equal(4, rows.Count); // two materials, the empty row, the gross-area row
@@ -68,6 +72,8 @@ namespace SeltaDex.Tests
             Assert.Equal(8d, rows[0].Values["VOLUME_M3"]);
             Assert.Equal("outer leaf; solidity 80 %", rows[0].Values["COMMENT"]);
             Assert.Equal("EI60", rows[0].Values["FIRERATING"]);
+            Assert.Equal(new object[] { 80d, "check the mortar" }, new[] { rows[0].Values["SOLIDITY"], rows[0].Values["WARNINGS"] });
+            Assert.True(copy.IsValidThickness);
             Assert.Equal(25d, rows[1].Values["QUANTITY"]);
             Assert.Equal("", rows[1].Values["COMMENT"]);
             Assert.Empty(rows[2].Values);
@@ -88,42 +94,52 @@ namespace SeltaDex.Tests
             Assert.Equal(150d, rows[0].Values["THICKNESS_MM"]);
             Assert.Equal(40d, rows[0].Values["QUANTITY"]); // solidity scales the quantity of M3 rows only
             Assert.Equal("Solidity 90 %", rows[0].Values["COMMENT"]);
+            Assert.Equal(90d, rows[0].Values["SOLIDITY"]); // no warnings: no WARNINGS column over it
+            Assert.False(rows[0].Values.ContainsKey("WARNINGS"));
         }
 
         [Fact]
         public void GetCalculationResultsReadsPercentOfTotalAndThicknessValidity()
         {
-            HSSFWorkbook workbook = new HSSFWorkbook();
-            ISheet sheet = workbook.CreateSheet("Results");
             string[] header = { "CLASS", "IFCMATERIAL", "RESULT_STATUS", "RESULT_ABSOLUTE", "RESULT_BY_VOLUME", "DATA_ID", "DATA_LABEL", "UNIT", "THICKNESS" };
             object[][] lines =
             {
                 new object[] { "SLAB", "Concrete", "SUCCESS", 10d, 264d, "c", "Concrete", "m3", "0" },
-                new object[] { "ROOF", "Wool", "SUCCESS", 10d, 14.4, "w", "Wool", "m2", "120" },
-                new object[] { "WALL", "Brick", "IGNORED", 10d, 0d, "", "", "kg", "" }
+                new object[] { "ROOF", "Wool", "SUCCESS", 10d, 14.4, "w", "Wool", "m2", "12.5" },
+                new object[] { "WALL", "Brick", "IGNORED", 10d, 0d, null, null, "kg", null } // empty cells: none in the row
             };
-            for (int r = 0; r <= lines.Length; r++)
+            Func<IWorkbook, MemoryStream> write = workbook =>
             {
-                IRow row = sheet.CreateRow(r);
-                for (int c = 0; c < header.Length; c++)
+                ISheet sheet = workbook.CreateSheet("Results");
+                for (int r = 0; r <= lines.Length; r++)
                 {
-                    object value = r == 0 ? header[c] : lines[r - 1][c];
-                    if (value is double number)
-                        row.CreateCell(c).SetCellValue(number);
-                    else
-                        row.CreateCell(c).SetCellValue((string)value);
+                    IRow row = sheet.CreateRow(r);
+                    for (int c = 0; c < header.Length; c++)
+                    {
+                        object value = r == 0 ? header[c] : lines[r - 1][c];
+                        if (value is double number)
+                            row.CreateCell(c).SetCellValue(number);
+                        else if (value != null)
+                            row.CreateCell(c).SetCellValue((string)value);
+                    }
                 }
-            }
-            MemoryStream xls = new MemoryStream();
-            workbook.Write(xls);
+                MemoryStream file = new MemoryStream();
+                workbook.Write(file);
+                return new MemoryStream(file.ToArray());
+            };
 
-            List<CalculationResult> results = new ExcelImport().GetCalculationResults(new MemoryStream(xls.ToArray())).ToList();
+            List<CalculationResult> results = new ExcelImport().GetCalculationResults(write(new HSSFWorkbook())).ToList();
 
             Assert.Equal(new[] { 33.3, 33.3, 33.4 }, results.Select(r => Math.Round(r.PercentOfTotal, 6)));
             Assert.Equal(new[] { false, true, false }, results.Select(r => r.IsValidThickness));
-            Assert.Equal(new[] { 0d, 120d, -1d }, results.Select(r => r.Thickness));
+            Assert.Equal(new[] { 0d, 12.5, -1d }, results.Select(r => r.Thickness));
             Assert.Equal("m2", results[1].Unit);
-            Assert.Equal("IGNORED", results[2].ResultStatus);
+            Assert.Equal(new[] { "IGNORED", "", "", "kg" }, new[] { results[2].ResultStatus, results[2].IdData, results[2].DataLabel, results[2].Unit });
+
+            // the same sheet as .xlsx: each value under its own column's header
+            Dictionary<string, object> brick = new ExcelImport().GetWorkBook2(write(new XSSFWorkbook())).Last().Values;
+            Assert.Equal(new object[] { "IGNORED", "kg" }, new[] { brick["RESULT_STATUS"], brick["UNIT"] });
+            Assert.False(brick.ContainsKey("DATA_ID"));
         }
 
         [Fact]

@@ -185,6 +185,8 @@ namespace SeltaDex.Tests
 
             List<Construction> constructions = Out(create).Cast<Construction>().ToList();
             Assert.Equal(new[] { 52.0, 5.0 }, constructions.Select(c => Math.Round(c.ComponentQuantity, 4)));
+            LCAProfile wool = (LCAProfile)Out(select).Single(), copied = constructions[0].Elements[0].Resource;
+            Assert.Equal(new object[] { wool.IsMultiPart, wool.DefaultThickness_MM, wool.EnabledPurposes }, new object[] { copied.IsMultiPart, copied.DefaultThickness_MM, copied.EnabledPurposes });
             Assert.All(constructions, c => Assert.True(c.Elements.Count == 1 && c.Class == ResourceCollection.Classes[0] && c.Comment == "north wall" && c.ComponentUnits == "m2"));
 
             // grouped, with the class clicked in the drop-down, then with the explicit class

@@ -142,6 +142,27 @@ namespace SeltaDex.Tests
         }
 
         [Fact]
+        public void One_material_in_several_thicknesses_gets_the_result_of_each_thickness_and_an_update_with_the_run_warns_of_nothing()
+        {
+            Login(ServerFixture.Password);
+            Server.API.ResetCache(Path.Combine(ResourceCollection.ResourceDir, "cache.bin"));
+            double f = Factor("mineral_wool_generic_fi", "m2");
+            Func<double[], UnitTypes, Construction[]> roofs = (thicknesses, unitTypes) => new[] { 40, 20, 10 }.Select((q, i) => Cons("ROOF", unitTypes == UnitTypes.SI
+                ? Mat("mineral_wool_generic_fi", q, "m2", thicknesses[i]) : Mat("mineral_wool_generic_fi", q / 0.092903, "sq ft", thicknesses[i], unitTypes))).ToArray();
+
+            // metric: 150 mm, 12.5 mm and none (the server takes the profile's 100 mm); run twice, the second from the cache; then imperial: 6 in, 1/2 in, none
+            foreach (var (thicknesses, unitTypes, millimetres) in new[] { (new[] { 150, 12.5, 0 }, UnitTypes.SI, new[] { 150, 12.5, 100 }),
+                (new[] { 150, 12.5, 0 }, UnitTypes.SI, new[] { 150, 12.5, 100 }), (new[] { 6, 0.5, 0 }, UnitTypes.Imperial, new[] { 152d, 13, 100 }) })
+            {
+                GH_Component run = Solve(roofs(thicknesses, unitTypes), "", (1, true), (5, true));
+
+                Assert.Empty(Warnings(run));
+                Assert.Equal(new[] { 40 * f, 20 * f, 10 * f }.Select(a => Math.Round(a, 6)), Results(run).Select(c => Math.Round(c.ResultAbsolute, 6)));
+                Assert.Equal(millimetres.Select(mm => Math.Round(f * 1000 / mm, 6)), Results(run).Select(c => Math.Round(c.ResultByVolume, 6)));
+            }
+        }
+
+        [Fact]
         public void Grouped_construction_gets_its_result_over_its_whole_volume()
         {
             Login(ServerFixture.Password);

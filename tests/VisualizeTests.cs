@@ -13,6 +13,7 @@ using SeltaDex.Deprecated;
 using SeltaDex.GUI;
 using SeltaDex.HelperLibraries;
 using SeltaDex.LCA;
+using SeltaDex.UIWidgets;
 using SeltaDex.Utilities;
 using Xunit;
 
@@ -128,6 +129,37 @@ namespace SeltaDex.Tests
             Solved(older, obsolete);
             Assert.Equal(cons.Select(c => c.Id), Output(obsolete).Select(c => c.Id));
             Assert.Equal(colours, Draw(older).Where(r => r.Kind == "BrepShaded").Select(r => r.Color));
+        }
+
+        [Fact]
+        public void Visualize_and_its_older_version_leave_out_constructions_without_geometry()
+        {
+            Construction[] cons = { Result(0, null, "FLOOR", 500), Result(0, Box(0), "EXTERNAL WALL", 100), Result(1, Box(2), "FLOOR", 300), Result(2, null, "ROOF", 50) };
+            GH_Document doc = new GH_Document(), older = new GH_Document();
+            Component_VisualizeResults_GUI visualize = new Component_VisualizeResults_GUI();
+            Component_VisualizeResults_GUI_OBSOLETE obsolete = new Component_VisualizeResults_GUI_OBSOLETE();
+            visualize.Params.Input[0].SetPersistentData(cons);
+            obsolete.Params.Input[0].SetPersistentData(cons);
+            Solved(doc, visualize);
+            Solved(older, obsolete);
+
+            Color[] colours = { Color.FromArgb(0, 128, 0), Color.FromArgb(255, 0, 0) };
+            Assert.Equal(new[] { cons[1].Id, cons[2].Id }, Output(visualize).Select(c => c.Id));
+            Assert.Equal(colours, Draw(doc).Where(r => r.Kind == "BrepShaded").Select(r => r.Color));
+            Assert.Equal(new[] { cons[1].Id, cons[2].Id }, Output(obsolete).Select(c => c.Id));
+            Assert.Equal(colours, Draw(older).Where(r => r.Kind == "BrepShaded").Select(r => r.Color));
+
+            // the material filter, then the class filter: the floor's geometry in its colour
+            GH_Canvas canvas = new GH_Canvas(1200, 1000) { Document = doc };
+            canvas.Render();
+            foreach (string drop in new[] { "_dropDown_material", "_dropDown_class" })
+            {
+                MenuDropDown menu = (MenuDropDown)typeof(Component_VisualizeResults_GUI).GetField(drop, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(visualize);
+                canvas.MouseDown(new PointF(menu.CanvasBounds.X + 20, menu.CanvasBounds.Y + 10));
+                canvas.MouseDown(new PointF(menu.CanvasBounds.X + 20, menu.CanvasBounds.Bottom + 20 * menu.Items.FindIndex(x => x.name == (drop == "_dropDown_class" ? "FLOOR" : cons[2].Elements[0].Resource.FullName)) + 10));
+            }
+            Assert.Equal(new[] { cons[2].Id }, Output(visualize).Select(c => c.Id));
+            Assert.Equal(new[] { colours[1] }, Draw(doc).Where(r => r.Kind == "BrepShaded").Select(r => r.Color));
         }
 
         // Every public property alike, in depth

@@ -127,7 +127,8 @@ namespace SeltaDex
                         row.GetCell(cellNumber).SetCellValue("specialRuleShare");
                     }
 
-                    row.GetCell(materialRowTitle).SetCellValue("WARNINGS");
+                    if (isWarnings)
+                        row.GetCell(materialRowTitle).SetCellValue("WARNINGS");
                     int currentProperty = materialRowTitle;
 
                     foreach (var extraInfoKey in additionalPropertiesNames)

@@ -213,7 +213,7 @@ namespace SeltaDex.HelperLibraries
         {
             foreach (CalculationResult r in results)
             {
-                List<Material> materials = components.Where(a => a.Class == r.Class).SelectMany(c => c.Elements).Where(e => e.Resource.Id == r.IdData && (e.Units == r.Unit || ((e.Units == "ton" && r.Unit == "kg")) && r.SameThickness(e))).ToList();
+                List<Material> materials = components.Where(a => a.Class == r.Class).SelectMany(c => c.Elements).Where(e => e.Resource.Id == r.IdData && (e.Units == r.Unit || (e.Units == "ton" && r.Unit == "kg")) && r.SameThickness(e)).ToList();
 
                 if (materials.Any())
                 {
@@ -389,19 +389,20 @@ namespace SeltaDex.HelperLibraries
         {
             double tolerance = 0.01;
 
-            if (result.Unit != "m2" || result.Unit != "sq ft")
+            if (result.Unit != "m2" && result.Unit != "sq ft")
                 return true;
 
             if((result.Unit == "m2" && material.Units == "m2") || (result.Unit == "sq ft" && material.Units == "sq ft"))
             {
-                if (Math.Abs(result.Thickness - material.Thickness) / result.Thickness < tolerance)
+                if (result.Thickness == material.Thickness || Math.Abs(result.Thickness - material.Thickness) / result.Thickness < tolerance)
                     return true; 
             }
 
-            if(result.Unit == "m2" && material.Units == "sq ft")
+            // Imperial materials are in m2 here (ToSI) with their thickness in inches, sent rounded to mm
+            if(result.Unit == "m2" && material.UnitTypes == UnitTypes.Imperial)
             {
 
-                if (Math.Abs(result.Thickness - (material.Thickness*25.4)) / result.Thickness < tolerance)
+                if (Math.Abs(result.Thickness - Math.Round(material.Thickness*25.4)) / result.Thickness < tolerance)
                     return true;
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NPOI.HSSF.UserModel;
@@ -62,22 +63,22 @@ namespace SeltaDex
                 {
                     var row = sheet.GetRow(i);
                     var calculationResult = new CalculationResult();
-                    calculationResult.Class = GetStringResult(row.Cells[classIndex]);
-                    calculationResult.IFCMaterial = GetStringResult(row.Cells[ifcMaterialIndex]);
-                    calculationResult.ResultStatus = GetStringResult(row.Cells[resultStatusIndex]);
-                    calculationResult.ResultAbsolute = GetNumericResult(row.Cells[resultAbsoluteIndex]);
-                    calculationResult.ResultByVolume = GetNumericResult(row.Cells[resultByVolumeIndex]);
-                    calculationResult.IdData = GetStringResult(row.Cells[idDataIndex]);
-                    calculationResult.DataLabel = GetStringResult(row.Cells[dataLabelIndex]);
-                    calculationResult.IntensityQuintile = GetNumericResult(row.Cells, intensityQuintileIndex);
-                    calculationResult.AbsoluteShareQuintile = GetNumericResult(row.Cells, absoluteShareQuintileIndex);
-                    calculationResult.Warning = GetStringResult(row.Cells, warningIndex);
-                    string thickness = GetStringResult(row.Cells, thicknessIndex);
-                    calculationResult.Unit = GetStringResult(row.Cells, unitIndex);
-                    calculationResult.Type = GetStringResult(row.Cells, warningTypeIndex);
+                    calculationResult.Class = GetStringResult(row.GetCell(classIndex));
+                    calculationResult.IFCMaterial = GetStringResult(row.GetCell(ifcMaterialIndex));
+                    calculationResult.ResultStatus = GetStringResult(row.GetCell(resultStatusIndex));
+                    calculationResult.ResultAbsolute = GetNumericResult(row.GetCell(resultAbsoluteIndex));
+                    calculationResult.ResultByVolume = GetNumericResult(row.GetCell(resultByVolumeIndex));
+                    calculationResult.IdData = GetStringResult(row.GetCell(idDataIndex));
+                    calculationResult.DataLabel = GetStringResult(row.GetCell(dataLabelIndex));
+                    calculationResult.IntensityQuintile = GetNumericResult(row, intensityQuintileIndex);
+                    calculationResult.AbsoluteShareQuintile = GetNumericResult(row, absoluteShareQuintileIndex);
+                    calculationResult.Warning = GetStringResult(row, warningIndex);
+                    string thickness = GetStringResult(row, thicknessIndex);
+                    calculationResult.Unit = GetStringResult(row, unitIndex);
+                    calculationResult.Type = GetStringResult(row, warningTypeIndex);
                     //QA Warnings
-                    calculationResult.UserClassification = GetStringResult(row.Cells, warningUserClassificationIndex);
-                    calculationResult.Category = GetStringResult(row.Cells, warningCategoryIndex);
+                    calculationResult.UserClassification = GetStringResult(row, warningUserClassificationIndex);
+                    calculationResult.Category = GetStringResult(row, warningCategoryIndex);
 
                     double temp = 0;
                     double.TryParse(thickness, out temp);
@@ -86,7 +87,7 @@ namespace SeltaDex
                     double temp2 = -1;
                     if (thickness.Trim() != "")
                     {
-                        double.TryParse(thickness.Replace(".", ","), out temp2);
+                        double.TryParse(thickness.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out temp2);
                     }
                     calculationResult.Thickness = temp2;
                     totalResultAbsolute += calculationResult.ResultAbsolute;
@@ -148,7 +149,7 @@ namespace SeltaDex
                     var calculationResult = new CalculationResult2();
                     for (int k = 0; k < row.Cells.Count; k++)
                     {
-                        calculationResult.Values.Add(headerCells[k], GetResult(row.Cells[k]));
+                        calculationResult.Values.Add(headerCells[row.Cells[k].ColumnIndex], GetResult(row.Cells[k]));
                     }
                     results.Add(calculationResult);
                 }
@@ -158,19 +159,19 @@ namespace SeltaDex
 
         private static double GetNumericResult(ICell cell)
         {
-            if (cell.CellType == CellType.Numeric)
+            if (cell != null && cell.CellType == CellType.Numeric)
             {
                 return cell.NumericCellValue;
             }
             return 0;
         }
 
-        private static double GetNumericResult(List<ICell> cells, int index)
+        private static double GetNumericResult(IRow row, int index)
         {
             if (index > 0)
             {
-                var cell = cells[index];
-                if (cell.CellType == CellType.Numeric)
+                var cell = row.GetCell(index);
+                if (cell != null && cell.CellType == CellType.Numeric)
                 {
                     return cell.NumericCellValue;
                 }
@@ -180,19 +181,19 @@ namespace SeltaDex
 
         private static string GetStringResult(ICell cell)
         {
-            if (cell.CellType == CellType.String)
+            if (cell != null && cell.CellType == CellType.String)
             {
                 return cell.StringCellValue;
             }
             return string.Empty;
         }
 
-        private static string GetStringResult(List<ICell> cells, int index)
+        private static string GetStringResult(IRow row, int index)
         {
             if (index > 0)
             {
-                var cell = cells[index];
-                if (cell.CellType == CellType.String)
+                var cell = row.GetCell(index);
+                if (cell != null && cell.CellType == CellType.String)
                 {
                     return cell.StringCellValue;
                 }

@@ -286,17 +286,18 @@ namespace SeltaDex
 
                 if (this.apimaterials != null)
                 {
-                    List<Tuple<string, string, string>> added = new List<Tuple<string, string, string>>();
+                    List<Tuple<string, string, string, double>> added = new List<Tuple<string, string, string, double>>();
 
                     foreach (MaterialInfo material in this.apimaterials)
                     {
-                        if (!added.Any(m => m.Item1 == material.Class && m.Item2 == material.ResourceId && m.Item3 == material.Unit))
+                        if (!added.Any(m => m.Item1 == material.Class && m.Item2 == material.ResourceId && m.Item3 == material.Unit && m.Item4 == material.Thickness))
                         {
-                            added.Add(new Tuple<string, string, string>(material.Class, material.ResourceId, material.Unit));
+                            added.Add(new Tuple<string, string, string, double>(material.Class, material.ResourceId, material.Unit, material.Thickness));
 
                             IEnumerable<CalculationResult> filtered_results = calculation_results.Where(r => r.IdData.Equals(material.ResourceId) || r.IFCMaterial.Equals(material.Material, StringComparison.InvariantCultureIgnoreCase))
                                 .Where(r => r.Unit.Equals(material.Unit, StringComparison.InvariantCultureIgnoreCase))
-                                .Where(r => r.Class.Equals(material.Class, StringComparison.InvariantCultureIgnoreCase));
+                                .Where(r => r.Class.Equals(material.Class, StringComparison.InvariantCultureIgnoreCase))
+                                .Where(r => r.Thickness == material.Thickness);
 
                             foreach (CalculationResult result in filtered_results.ToList())
                             { // API gives results also for materials that were not requested for some reason

@@ -28,6 +28,10 @@ namespace SeltaDex.LCA
             this.Area = other.Area;
             this.Areas = other.Areas;
             this.AllowedUnits = other.AllowedUnits;
+            this.IsMultiPart = other.IsMultiPart;
+            this.FixedThickness_MM = other.FixedThickness_MM;
+            this.DefaultThickness_MM = other.DefaultThickness_MM;
+            this.EnabledPurposes = other.EnabledPurposes;
         }
 
         [JsonProperty(PropertyName = "_id")]

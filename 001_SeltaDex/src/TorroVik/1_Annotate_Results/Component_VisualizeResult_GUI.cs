@@ -513,7 +513,8 @@ namespace SeltaDex.GUI
           Construction c = this._lca_components[index];
           if (c.GeometryBase == null)
           {
-            this._component_drawActivity.Add(false);
+            // geometry has to exist: every list below is indexed like _lca_components
+            this._lca_components.RemoveAt(index--);
           }
           else
           {

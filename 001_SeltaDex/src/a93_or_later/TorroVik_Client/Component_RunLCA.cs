@@ -98,9 +98,8 @@ namespace SeltaDex.GUI
                 ResourceCollection.UpdateMaterials(ref updateMsg, true);
                 if (updateMsg != "")
                 {
-                    return;
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, updateMsg);
                 }
-                errors.Add(updateMsg);
             }
 
             bool button = false;

@@ -333,6 +333,7 @@ namespace SeltaDex
                 {
                     if (response != null)
                     {
+                        errStatus = ((int)response.StatusCode).ToString();
                         using (StreamReader responseReader = new StreamReader(response.GetResponseStream()))
                         {
                             string responseString = responseReader.ReadToEnd();
@@ -342,6 +343,7 @@ namespace SeltaDex
                     }
                     else
                     {
+                        errStatus = ex.Message;
                         System.Windows.Forms.MessageBox.Show(ex.Message);
                         ErrorLogger.LogError(ex);
                     }
@@ -350,6 +352,7 @@ namespace SeltaDex
             }
             catch (Exception ex)
             {
+                errStatus = ex.Message;
                 System.Windows.Forms.MessageBox.Show(ex.Message);
                 ErrorLogger.LogError(ex);
                 return null;
@@ -598,6 +601,7 @@ namespace SeltaDex
                     return null;
 
                 statusCode = error.StatusCode;
+                error.Close();
                 return null;
             }
         }

@@ -263,6 +263,9 @@ namespace SeltaDex {
             clone.quantity = this.quantity;
             clone.structural = this.structural;
             clone.thickness = this.thickness;
+            clone.thicknessIn = this.thicknessIn;
+            clone.warning = this.warning;
+            clone.isValidThickness = this.isValidThickness;
             clone.unit = this.unit;
             clone.UnitType = this.UnitType;
             clone.AnnualMaintanceCost = this.AnnualMaintanceCost;

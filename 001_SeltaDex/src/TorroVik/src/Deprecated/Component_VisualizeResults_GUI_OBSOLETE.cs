@@ -513,10 +513,10 @@ namespace SeltaDex.Deprecated
             {
                 Construction lca_Comp = _lca_components[i];
 
-                // geometry has to exist
+                // geometry has to exist: every list below is indexed like _lca_components
                 if (lca_Comp.GeometryBase == null)
                 {
-                    _component_drawActivity.Add(false);
+                    _lca_components.RemoveAt(i--);
                     continue;
                 }
 
