@@ -56,7 +56,9 @@ namespace SeltaDex.Tests
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         // A click opens the drop-down, a second one picks the entry's row in the window under it
-        private void Pick(MenuDropDown drop, string name)
+        private void Pick(MenuDropDown drop, string name) => Pick(canvas, drop, name);
+
+        internal static void Pick(GH_Canvas canvas, MenuDropDown drop, string name)
         {
             int first = Math.Max(0, Math.Min(drop.Value, drop.Items.Count - Math.Min(drop.VisibleItemCount, drop.Items.Count)));
             RectangleF box = drop.CanvasBounds;

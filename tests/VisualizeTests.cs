@@ -152,12 +152,8 @@ namespace SeltaDex.Tests
             // the material filter, then the class filter: the floor's geometry in its colour
             GH_Canvas canvas = new GH_Canvas(1200, 1000) { Document = doc };
             canvas.Render();
-            foreach (string drop in new[] { "_dropDown_material", "_dropDown_class" })
-            {
-                MenuDropDown menu = (MenuDropDown)typeof(Component_VisualizeResults_GUI).GetField(drop, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(visualize);
-                canvas.MouseDown(new PointF(menu.CanvasBounds.X + 20, menu.CanvasBounds.Y + 10));
-                canvas.MouseDown(new PointF(menu.CanvasBounds.X + 20, menu.CanvasBounds.Bottom + 20 * menu.Items.FindIndex(x => x.name == (drop == "_dropDown_class" ? "FLOOR" : cons[2].Elements[0].Resource.FullName)) + 10));
-            }
+            foreach (var (drop, entry) in new[] { ("_dropDown_material", cons[2].Elements[0].Resource.FullName), ("_dropDown_class", "FLOOR") })
+                JobTests.Pick(canvas, (MenuDropDown)typeof(Component_VisualizeResults_GUI).GetField(drop, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(visualize), entry);
             Assert.Equal(new[] { cons[2].Id }, Output(visualize).Select(c => c.Id));
             Assert.Equal(new[] { colours[1] }, Draw(doc).Where(r => r.Kind == "BrepShaded").Select(r => r.Color));
         }
