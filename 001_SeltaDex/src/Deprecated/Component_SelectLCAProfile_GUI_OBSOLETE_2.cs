@@ -97,7 +97,7 @@ namespace SeltaDex.Deprecated
 
             MenuPanel profilePanel = new MenuPanel(0, "Filter");
             profilePanel.ShowToolTip = true;
-            profilePanel.Desciption = "Select LCA Profile.";
+            profilePanel.Description = "Select LCA Profile.";
             profilePanel.Name = "Choose LCA Profile.";
 
 
@@ -111,7 +111,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop0.Header = @"List of LCA Profiles.
 ";
             _lcaDrop0.ShowToolTip = true;
-            _lcaDrop0.Desciption = "";
+            _lcaDrop0.Description = "";
             _lcaDrop0.Name = "LCA Profile";
             profilePanel.AddControl(_lcaDrop0);
 
@@ -127,7 +127,7 @@ namespace SeltaDex.Deprecated
 
             MenuPanel filterPanel = new MenuPanel(1, "Filter");
             filterPanel.ShowToolTip = true;
-            filterPanel.Desciption = "Filter LCA Profiles.";
+            filterPanel.Description = "Filter LCA Profiles.";
             filterPanel.Name = "Filters";
 
 
@@ -142,7 +142,7 @@ namespace SeltaDex.Deprecated
 ";
             _lcaDrop1.ShowToolTip = true;
             _lcaDrop1.Name = "Data Domain";
-            _lcaDrop1.Desciption = "";
+            _lcaDrop1.Description = "";
             filterPanel.AddControl(_lcaDrop1);
 
 
@@ -158,7 +158,7 @@ namespace SeltaDex.Deprecated
 ";
             _lcaDrop5.ShowToolTip = true;
             _lcaDrop5.Name = "Data Source";
-            _lcaDrop5.Desciption = "";
+            _lcaDrop5.Description = "";
             filterPanel.AddControl(_lcaDrop5);
 
 
@@ -173,7 +173,7 @@ namespace SeltaDex.Deprecated
 ";
             _lcaDrop2.ShowToolTip = true;
             _lcaDrop2.Name = "Country";
-            _lcaDrop2.Desciption = "";
+            _lcaDrop2.Description = "";
             filterPanel.AddControl(_lcaDrop2);
 
             MenuStaticText filterText3 = new MenuStaticText();
@@ -187,7 +187,7 @@ namespace SeltaDex.Deprecated
 ";
             _lcaDrop3.ShowToolTip = true;
             _lcaDrop3.Name = "Subtype";
-            _lcaDrop3.Desciption = "";
+            _lcaDrop3.Description = "";
             filterPanel.AddControl(_lcaDrop3);
 
             MenuStaticText filterText4 = new MenuStaticText();
@@ -201,7 +201,7 @@ namespace SeltaDex.Deprecated
 ";
             _lcaDrop4.ShowToolTip = true;
             _lcaDrop4.Name = "Type";
-            _lcaDrop4.Desciption = "";
+            _lcaDrop4.Description = "";
             filterPanel.AddControl(_lcaDrop4);
 
             _checkSystemsAndAssemblies = new MenuCheckBox(2, "checkbox_systems_assemblies", "Systems and assemblies");
@@ -234,7 +234,7 @@ namespace SeltaDex.Deprecated
         {
             MenuDropDown drop = (MenuDropDown)sender;
 
-            drop.Desciption = drop.Items[drop.Value].name;
+            drop.Description = drop.Items[drop.Value].name;
 
             flag = false;
            
@@ -246,7 +246,7 @@ namespace SeltaDex.Deprecated
         {
             MenuDropDown drop = (MenuDropDown)sender;
 
-            drop.Desciption = _resources[drop.Value].FullName;
+            drop.Description = _resources[drop.Value].FullName;
 
             flag = true;
             flag2 = false;
@@ -361,7 +361,7 @@ namespace SeltaDex.Deprecated
 
                 _lcaDrop0.VisibleItemCount = Math.Min(10, _resources.Count);
 
-                _lcaDrop0.Desciption = _lcaDrop0.Items[0].name;
+                _lcaDrop0.Description = _lcaDrop0.Items[0].name;
             }
             else
             {

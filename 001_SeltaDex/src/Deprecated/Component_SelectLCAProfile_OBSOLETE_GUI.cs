@@ -78,7 +78,7 @@ namespace SeltaDex.Deprecated
             MenuPanel submenu0 = new MenuPanel(0, "Filter")
             {
                 ShowToolTip = true,
-                Desciption = "Select LCA Profile.",
+                Description = "Select LCA Profile.",
                 Name = "Choose LCA Profile."
             };
 
@@ -95,7 +95,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop0.Header = "List of LCA Profiles.\n";
             _lcaDrop0.ShowToolTip = true;
             _lcaDrop0.Name = "LCA Profile";
-            _lcaDrop0.Desciption = "";
+            _lcaDrop0.Description = "";
             submenu0.AddControl(_lcaDrop0);
 
 
@@ -118,7 +118,7 @@ namespace SeltaDex.Deprecated
             MenuPanel submenu1 = new MenuPanel(1, "Filter")
             {
                 ShowToolTip = true,
-                Desciption = "Filter LCA Profiles.",
+                Description = "Filter LCA Profiles.",
                 Name = "Filters"
             };
 
@@ -135,7 +135,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop1.Header = "Filter for data domains.\n";
             _lcaDrop1.ShowToolTip = true;
             _lcaDrop1.Name = "Data Domain";
-            _lcaDrop1.Desciption = "";
+            _lcaDrop1.Description = "";
             submenu1.AddControl(_lcaDrop1);
 
 
@@ -152,7 +152,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop5.Header = "Filter for Data Source.\n";
             _lcaDrop5.ShowToolTip = true;
             _lcaDrop5.Name = "Data Source";
-            _lcaDrop5.Desciption = "";
+            _lcaDrop5.Description = "";
             submenu1.AddControl(_lcaDrop5);
 
 
@@ -168,7 +168,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop2.Header = "Filter for countries.\n";
             _lcaDrop2.ShowToolTip = true;
             _lcaDrop2.Name = "Country";
-            _lcaDrop2.Desciption = "";
+            _lcaDrop2.Description = "";
             submenu1.AddControl(_lcaDrop2);
 
 
@@ -183,7 +183,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop3.Header = "Filter for subtypes.\n";
             _lcaDrop3.ShowToolTip = true;
             _lcaDrop3.Name = "Subtype";
-            _lcaDrop3.Desciption = "";
+            _lcaDrop3.Description = "";
             submenu1.AddControl(_lcaDrop3);
 
 
@@ -198,7 +198,7 @@ namespace SeltaDex.Deprecated
             _lcaDrop4.Header = "Filter for types.\n";
             _lcaDrop4.ShowToolTip = true;
             _lcaDrop4.Name = "Type";
-            _lcaDrop4.Desciption = "";
+            _lcaDrop4.Description = "";
             submenu1.AddControl(_lcaDrop4);
 
 
@@ -236,7 +236,7 @@ namespace SeltaDex.Deprecated
         private void _loadDrop__valueChanged(object sender, EventArgs e)
         {
             MenuDropDown menuDropDown = (MenuDropDown)sender;
-            menuDropDown.Desciption = menuDropDown.Items[menuDropDown.Value].name;
+            menuDropDown.Description = menuDropDown.Items[menuDropDown.Value].name;
             flag = false;
             setModelProps();
         }
@@ -244,7 +244,7 @@ namespace SeltaDex.Deprecated
         private void _loadDrop0__valueChanged(object sender, EventArgs e)
         {
             MenuDropDown menuDropDown = (MenuDropDown)sender;
-            menuDropDown.Desciption = _resources[menuDropDown.Value].FullName;
+            menuDropDown.Description = _resources[menuDropDown.Value].FullName;
             flag = true;
             setModelProps();
         }
@@ -327,7 +327,7 @@ namespace SeltaDex.Deprecated
                 }
 
                 _lcaDrop0.VisibleItemCount = Math.Min(10, _resources.Count);
-                _lcaDrop0.Desciption = _lcaDrop0.Items[0].name;
+                _lcaDrop0.Description = _lcaDrop0.Items[0].name;
             }
             else
             {

@@ -199,7 +199,7 @@ namespace SeltaDex.Deprecated
 
             MenuPanel MP_filter = new MenuPanel(1, "filter");
             MP_filter.ShowToolTip = true;
-            MP_filter.Desciption = "Select render filters.";
+            MP_filter.Description = "Select render filters.";
             MP_filter.Name = "Filter.";
             MenuStaticText mST_filter = new MenuStaticText();
             mST_filter.Text = "Filter";
@@ -210,7 +210,7 @@ namespace SeltaDex.Deprecated
             _dropDown_class.Header = "Filter for class.\n";
             _dropDown_class.ShowToolTip = true;
             _dropDown_class.Name = "Class";
-            _dropDown_class.Desciption = "";
+            _dropDown_class.Description = "";
             MP_filter.AddControl(_dropDown_class);
 
             MenuStaticText mST_material = new MenuStaticText();
@@ -223,7 +223,7 @@ namespace SeltaDex.Deprecated
             _dropDown_material.Header = "Filter for material.\n";
             _dropDown_material.ShowToolTip = true;
             _dropDown_material.Name = "Material";
-            _dropDown_material.Desciption = "";
+            _dropDown_material.Description = "";
             MP_filter.AddControl(_dropDown_material);
             menu_filter.AddControl(MP_filter);
             mainUnit.AddMenu(menu_filter);
@@ -235,7 +235,7 @@ namespace SeltaDex.Deprecated
 
             MenuPanel MP_color = new MenuPanel(2, "colors");
             MP_color.ShowToolTip = true;
-            MP_color.Desciption = "Select render color scheme.";
+            MP_color.Description = "Select render color scheme.";
             MP_color.Name = "Colors";
 
             MenuStaticText mST_LSlider = new MenuStaticText();
@@ -384,7 +384,7 @@ namespace SeltaDex.Deprecated
             _dropDown_class_tempValue = menu.Value;
 
             _activeClassFilter = _component_classes.Find(str => str.Equals(activeMenuEntry));
-            menu.Desciption = _activeClassFilter;
+            menu.Description = _activeClassFilter;
             
             UpdateFilters();
             UpdateDisplayColors();
@@ -401,7 +401,7 @@ namespace SeltaDex.Deprecated
 
             _activeMaterialFilter = res.Find(str => str.Equals(menu.Items[menu.Value].name));
             
-            menu.Desciption = _activeMaterialFilter;
+            menu.Description = _activeMaterialFilter;
             
             UpdateFilters();
             UpdateDisplayColors();

@@ -75,7 +75,7 @@ namespace SeltaDex.GUI
 
             MenuPanel profileMenuPanel = new MenuPanel(0, "Filter");
             profileMenuPanel.ShowToolTip = true;
-            profileMenuPanel.Desciption = "Select LCA Profile.";
+            profileMenuPanel.Description = "Select LCA Profile.";
             profileMenuPanel.Name = "Choose LCA Profile.";
 
             MenuStaticText lcaProfile = new MenuStaticText();
@@ -87,7 +87,7 @@ namespace SeltaDex.GUI
             _lcaDrop0.ValueChanged += _loadDrop0__valueChanged;
             _lcaDrop0.Header = "List of LCA Profiles.\n";
             _lcaDrop0.ShowToolTip = true;
-            _lcaDrop0.Desciption = "";
+            _lcaDrop0.Description = "";
             _lcaDrop0.Name = "LCA Profile";
             profileMenuPanel.AddControl(_lcaDrop0);
 
@@ -102,7 +102,7 @@ namespace SeltaDex.GUI
 
             MenuPanel filterMenuPanel = new MenuPanel(1, "Filter");
             filterMenuPanel.ShowToolTip = true;
-            filterMenuPanel.Desciption = "Filter LCA Profiles.";
+            filterMenuPanel.Description = "Filter LCA Profiles.";
             filterMenuPanel.Name = "Filters";
 
             MenuStaticText domain = new MenuStaticText();
@@ -115,7 +115,7 @@ namespace SeltaDex.GUI
             _lcaDrop1.Header = "Filter for data domains.\n";
             _lcaDrop1.ShowToolTip = true;
             _lcaDrop1.Name = "Data Domain";
-            _lcaDrop1.Desciption = "";
+            _lcaDrop1.Description = "";
             filterMenuPanel.AddControl(_lcaDrop1);
 
             MenuStaticText source = new MenuStaticText();
@@ -128,7 +128,7 @@ namespace SeltaDex.GUI
             _lcaDrop5.Header = "Filter for Data Source.\n";
             _lcaDrop5.ShowToolTip = true;
             _lcaDrop5.Name = "Data Source";
-            _lcaDrop5.Desciption = "";
+            _lcaDrop5.Description = "";
             filterMenuPanel.AddControl(_lcaDrop5);
 
 
@@ -142,7 +142,7 @@ namespace SeltaDex.GUI
             _lcaDrop2.Header = "Filter for countries.\n";
             _lcaDrop2.ShowToolTip = true;
             _lcaDrop2.Name = "Country";
-            _lcaDrop2.Desciption = "";
+            _lcaDrop2.Description = "";
             filterMenuPanel.AddControl(_lcaDrop2);
 
             MenuStaticText subType = new MenuStaticText();
@@ -155,7 +155,7 @@ namespace SeltaDex.GUI
             _lcaDrop3.Header = "Filter for subtypes.\n";
             _lcaDrop3.ShowToolTip = true;
             _lcaDrop3.Name = "Subtype";
-            _lcaDrop3.Desciption = "";
+            _lcaDrop3.Description = "";
             filterMenuPanel.AddControl(_lcaDrop3);
 
             MenuStaticText Type = new MenuStaticText();
@@ -168,7 +168,7 @@ namespace SeltaDex.GUI
             _lcaDrop4.Header = "Filter for types.\n";
             _lcaDrop4.ShowToolTip = true;
             _lcaDrop4.Name = "Type";
-            _lcaDrop4.Desciption = "";
+            _lcaDrop4.Description = "";
             filterMenuPanel.AddControl(_lcaDrop4);
 
             _checkSystemsAndAssemblies = new MenuCheckBox(2, "checkbox_systems_assemblies", "Systems and assemblies");
@@ -198,7 +198,7 @@ namespace SeltaDex.GUI
         {
             MenuDropDown obj = (MenuDropDown)sender;
 
-            obj.Desciption = obj.Items[obj.Value].name;
+            obj.Description = obj.Items[obj.Value].name;
             flag = false;
             setModelProps();
             // VALUE CHANGED
@@ -207,7 +207,7 @@ namespace SeltaDex.GUI
         {
             MenuDropDown obj = (MenuDropDown)sender;
 
-            obj.Desciption = _resources[obj.Value].FullName;
+            obj.Description = _resources[obj.Value].FullName;
             flag = true;
             flag2 = false;
             setModelProps();
@@ -326,7 +326,7 @@ namespace SeltaDex.GUI
                     _lcaDrop0.AddItem(item, entry, guid);
                 }
                 _lcaDrop0.VisibleItemCount = Math.Min(10, _resources.Count);
-                _lcaDrop0.Desciption = _lcaDrop0.Items[0].name;
+                _lcaDrop0.Description = _lcaDrop0.Items[0].name;
             }
             else
             {

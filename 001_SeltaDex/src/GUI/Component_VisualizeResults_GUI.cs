@@ -257,7 +257,7 @@ namespace SeltaDex.GUI
       pnl_filter.Expand();
       SeltaDex.UIWidgets.MenuPanel menu_filter = new SeltaDex.UIWidgets.MenuPanel(1, "filter");
       menu_filter.ShowToolTip = true;
-      menu_filter.Desciption = "Select render filters.";
+      menu_filter.Description = "Select render filters.";
       menu_filter.Name = "Filter.";
       SeltaDex.UIWidgets.MenuStaticText static_filter = new SeltaDex.UIWidgets.MenuStaticText();
       static_filter.Text = "Filter";
@@ -269,7 +269,7 @@ namespace SeltaDex.GUI
       this._dropDown_class.Header = "Filter for class.\n";
       this._dropDown_class.ShowToolTip = true;
       this._dropDown_class.Name = "Class";
-      this._dropDown_class.Desciption = "";
+      this._dropDown_class.Description = "";
       menu_filter.AddControl(this._dropDown_class);
 
       SeltaDex.UIWidgets.MenuStaticText static_material = new SeltaDex.UIWidgets.MenuStaticText();
@@ -282,7 +282,7 @@ namespace SeltaDex.GUI
       this._dropDown_material.Header = "Filter for material.\n";
       this._dropDown_material.ShowToolTip = true;
       this._dropDown_material.Name = "Material";
-      this._dropDown_material.Desciption = "";
+      this._dropDown_material.Description = "";
       menu_filter.AddControl(this._dropDown_material);
 
       pnl_filter.AddControl(menu_filter);
@@ -295,7 +295,7 @@ namespace SeltaDex.GUI
       pnl_colors.Expand();
       SeltaDex.UIWidgets.MenuPanel menu_colors = new SeltaDex.UIWidgets.MenuPanel(2, "colors");
       menu_colors.ShowToolTip = true;
-      menu_colors.Desciption = "Select render color scheme.";
+      menu_colors.Description = "Select render color scheme.";
       menu_colors.Name = "Colors";
       SeltaDex.UIWidgets.MenuStaticText static_lowBound = new SeltaDex.UIWidgets.MenuStaticText();
       static_lowBound.Text = "Lower Result Bound";
@@ -439,7 +439,7 @@ namespace SeltaDex.GUI
       string activeMenuEntry = menuDropDown.Items[menuDropDown.Value].name;
       this._dropDown_class_tempValue = menuDropDown.Value;
       this._activeClassFilter = this._component_classes.Find((Predicate<string>) (str => str.Equals(activeMenuEntry)));
-      menuDropDown.Desciption = this._activeClassFilter;
+      menuDropDown.Description = this._activeClassFilter;
 
       // update results with user selection
       this.UpdateFilters();
@@ -459,7 +459,7 @@ namespace SeltaDex.GUI
       // compare selection name to material names
       this._activeMaterialFilter = full_names.Find((Predicate<string>) (str => str.Equals(menu.Items[menu.Value].name)));
       // update menu selection description
-      menu.Desciption = this._activeMaterialFilter;
+      menu.Description = this._activeMaterialFilter;
 
       // update results with user selection
       this.UpdateFilters();

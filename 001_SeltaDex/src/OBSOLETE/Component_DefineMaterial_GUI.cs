@@ -59,14 +59,14 @@ namespace SeltaDex.Deprecated
 
             MenuPanel setUnits = new MenuPanel(0, "Units");
             setUnits.ShowToolTip = true;
-            setUnits.Desciption = "Set Units.";
+            setUnits.Description = "Set Units.";
             setUnits.Name = "Set Units.";
 
             _unitsDrop = new MenuDropDown(0, "units_drop", "Units");
             _unitsDrop.ValueChanged += _unitsDrop__valueChanged;
             _unitsDrop.Header = "Select Units.\n";
             _unitsDrop.Name = "Units";
-            _unitsDrop.Desciption = "";
+            _unitsDrop.Description = "";
                         
             setUnits.AddControl(_unitsDrop);
             menu.AddControl(setUnits);

@@ -85,7 +85,7 @@ namespace SeltaDex.UIWidgets
     {
         public event ValueChangeEventHandler ValueChanged;
 
-        public string Desciption { get; set; }
+        public string Description { get; set; }
 
         public bool ShowToolTip { get; set; }
 

@@ -52,7 +52,7 @@ namespace SeltaDex.Utilities
 
             MenuPanel panel = new MenuPanel(0, "Class");
             panel.ShowToolTip = true;
-            panel.Desciption = "Select Class.";
+            panel.Description = "Select Class.";
             panel.Name = "Class";
 
             _classDrop = new MenuDropDown(0, "dropdown1", "data domains");

@@ -66,7 +66,7 @@ namespace SeltaDex.GUI
             // SELECT RESOURCE
             MenuPanel selectResourcePanel = new MenuPanel(0, "Filter");
             selectResourcePanel.ShowToolTip = true;
-            selectResourcePanel.Desciption = "Select LCA Profile.";
+            selectResourcePanel.Description = "Select LCA Profile.";
             selectResourcePanel.Name = "Choose LCA Profile.";
             MenuStaticText staticLcaProfile = new MenuStaticText();
             staticLcaProfile.Text = "LCA Profile";
@@ -77,7 +77,7 @@ namespace SeltaDex.GUI
             _lcaDrop0.Header = "List of LCA Profiles.\n";
             _lcaDrop0.ShowToolTip = true;
             _lcaDrop0.Name = "LCA Profile";
-            _lcaDrop0.Desciption = "";
+            _lcaDrop0.Description = "";
             
             
             selectResourcePanel.AddControl(_lcaDrop0);
@@ -94,7 +94,7 @@ namespace SeltaDex.GUI
             filterMenu.Expand();
             MenuPanel filterPanel = new MenuPanel(1, "Filter");
             filterPanel.ShowToolTip = true;
-            filterPanel.Desciption = "Filter LCA Profiles.";
+            filterPanel.Description = "Filter LCA Profiles.";
             filterPanel.Name = "Filters";
 
 
@@ -109,7 +109,7 @@ namespace SeltaDex.GUI
             _lcaDrop1.ShowToolTip = true;
 
             _lcaDrop1.Name = "Data Domain";
-            _lcaDrop1.Desciption = "";
+            _lcaDrop1.Description = "";
             filterPanel.AddControl(_lcaDrop1);
 
             MenuStaticText staticFilterDataSource = new MenuStaticText();
@@ -122,7 +122,7 @@ namespace SeltaDex.GUI
             _lcaDrop5.ShowToolTip = true;
 
             _lcaDrop5.Name = "Data Source";
-            _lcaDrop5.Desciption = "";
+            _lcaDrop5.Description = "";
             filterPanel.AddControl(_lcaDrop5);
 
             MenuStaticText staticFilterCountry = new MenuStaticText();
@@ -135,7 +135,7 @@ namespace SeltaDex.GUI
             _lcaDrop2.ShowToolTip = true;
 
             _lcaDrop2.Name = "Country";
-            _lcaDrop2.Desciption = "";
+            _lcaDrop2.Description = "";
             filterPanel.AddControl(_lcaDrop2);
 
             MenuStaticText staticFilterSubType = new MenuStaticText();
@@ -147,7 +147,7 @@ namespace SeltaDex.GUI
             _lcaDrop3.Header = "Filter for subtypes.\n";
             _lcaDrop3.ShowToolTip = true;
             _lcaDrop3.Name = "Subtype";
-            _lcaDrop3.Desciption = "";
+            _lcaDrop3.Description = "";
             filterPanel.AddControl(_lcaDrop3);
 
             MenuStaticText staticFilterType = new MenuStaticText();
@@ -160,7 +160,7 @@ namespace SeltaDex.GUI
             _lcaDrop4.ShowToolTip = true;
 
             _lcaDrop4.Name = "Type";
-            _lcaDrop4.Desciption = "";
+            _lcaDrop4.Description = "";
             filterPanel.AddControl(_lcaDrop4);
 
             _checkSystemsAndAssemblies = new MenuCheckBox(2, "checkbox_systems_assemblies", "Systems and assemblies");
@@ -207,7 +207,7 @@ namespace SeltaDex.GUI
         private void _loadDrop__valueChanged(object sender, EventArgs e)
         {
             MenuDropDown myDrop = (MenuDropDown)sender;
-            myDrop.Desciption = myDrop.Items[myDrop.Value].name;
+            myDrop.Description = myDrop.Items[myDrop.Value].name;
             flag = false;
             setModelProps();
         }
@@ -216,7 +216,7 @@ namespace SeltaDex.GUI
         {
             MenuDropDown myDrop = (MenuDropDown)sender;
 
-            myDrop.Desciption = _resources[myDrop.Value].FullName;
+            myDrop.Description = _resources[myDrop.Value].FullName;
             setModelProps();
         }
         private void _assemblyCheck__valueChanged(object sender, EventArgs e)
@@ -339,7 +339,7 @@ namespace SeltaDex.GUI
                 }
 
                 _lcaDrop0.VisibleItemCount = Math.Min(10, _resources.Count);
-                _lcaDrop0.Desciption = _lcaDrop0.Items[0].name;
+                _lcaDrop0.Description = _lcaDrop0.Items[0].name;
             }
             else
             {

@@ -42,14 +42,14 @@ namespace SeltaDex.GUI
 
             MenuPanel unitsPanel = new MenuPanel(0, "Units");
             unitsPanel.ShowToolTip = true;
-            unitsPanel.Desciption = "Set Units.";
+            unitsPanel.Description = "Set Units.";
             unitsPanel.Name = "Set Units.";
 
             _unitsDrop = new MenuDropDown(0, "units_drop", "Units");
             _unitsDrop.ValueChanged += _unitsDrop__valueChanged;
             _unitsDrop.Header = "Select Units.\n";
             _unitsDrop.Name = "Units";
-            _unitsDrop.Desciption = "";
+            _unitsDrop.Description = "";
 
             unitsPanel.AddControl(_unitsDrop);
             unitsmenu.AddControl(unitsPanel);

@@ -44,14 +44,14 @@ namespace SeltaDex.GUI
 
             MenuPanel unitsPanel = new MenuPanel(0, "Units");
             unitsPanel.ShowToolTip = true;
-            unitsPanel.Desciption = "Set Units.";
+            unitsPanel.Description = "Set Units.";
             unitsPanel.Name = "Set Units.";
 
             _unitsDrop = new MenuDropDown(0, "units_drop", "Units");
             _unitsDrop.ValueChanged += new ValueChangeEventHandler(this._unitsDrop__valueChanged);
             _unitsDrop.Header = "Select Units.\n";
             _unitsDrop.Name = "Units";
-            _unitsDrop.Desciption = "";
+            _unitsDrop.Description = "";
             _unitsDrop.AddItem("Empty", "Empty");
             unitsPanel.AddControl(_unitsDrop);
             unitsmenu.AddControl(unitsPanel);
