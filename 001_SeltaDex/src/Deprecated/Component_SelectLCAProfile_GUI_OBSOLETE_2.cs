@@ -30,15 +30,13 @@ namespace SeltaDex.Deprecated
         private List<Dictionary<string, string>> _dictionaries;
 
         private List<LCAProfile> _resources;
-        private bool flag = false;
+        private bool restoreSelection = false;
 
         private int _maxMenuItemLength = 20;
 
         private int _max_resources_in_dropdown = 100;
 
-        private bool flag2 = true;
 
-        private string last_search = "";
 
 
         /// <summary>
@@ -220,7 +218,7 @@ namespace SeltaDex.Deprecated
 
         protected override void OnComponentLoaded()
         {
-            flag = true;
+            restoreSelection = true;
             base.OnComponentLoaded();
         }
 
@@ -236,7 +234,7 @@ namespace SeltaDex.Deprecated
 
             drop.Description = drop.Items[drop.Value].name;
 
-            flag = false;
+            restoreSelection = false;
            
             setModelProps();
 
@@ -248,8 +246,7 @@ namespace SeltaDex.Deprecated
 
             drop.Description = _resources[drop.Value].FullName;
 
-            flag = true;
-            flag2 = false;
+            restoreSelection = true;
 
            
 
@@ -302,7 +299,7 @@ namespace SeltaDex.Deprecated
                 _resourceNames.Add(resourceNames);
 
                // set initial value of filters        
-                if (flag)
+                if (restoreSelection)
                 {
                     int currentValue = dropDownMenus[dropNr].Items.Select(x => x.name).ToList().IndexOf(dropDownMenus[dropNr].LastValidText);
 
@@ -368,7 +365,7 @@ namespace SeltaDex.Deprecated
                 _lcaDrop0.Value = 0;
             }
 
-            if (flag)
+            if (restoreSelection)
             {
                 int currentValue = 0;
 
@@ -441,7 +438,7 @@ namespace SeltaDex.Deprecated
             }
 
 
-            flag = true;
+            restoreSelection = true;
 
             LCAProfile goo = new LCAProfile();
 

@@ -41,7 +41,6 @@ namespace SeltaDex.Deprecated
         List<LCAProfile> _resources;
 
 
-        string last_search = "";
 
         public Component_SelectLCAProfile_OBSOLETE_GUI() : base("Select LCA Profile", "LCA Profile",
             "Selects a LCA Profile. Use filters and search parameter to navigate the database.",
@@ -224,7 +223,7 @@ namespace SeltaDex.Deprecated
 
         protected override void OnComponentLoaded()
         {
-            flag = true;
+            restoreSelection = true;
             base.OnComponentLoaded();
         }
 
@@ -237,7 +236,7 @@ namespace SeltaDex.Deprecated
         {
             MenuDropDown menuDropDown = (MenuDropDown)sender;
             menuDropDown.Description = menuDropDown.Items[menuDropDown.Value].name;
-            flag = false;
+            restoreSelection = false;
             setModelProps();
         }
 
@@ -245,7 +244,7 @@ namespace SeltaDex.Deprecated
         {
             MenuDropDown menuDropDown = (MenuDropDown)sender;
             menuDropDown.Description = _resources[menuDropDown.Value].FullName;
-            flag = true;
+            restoreSelection = true;
             setModelProps();
         }
 
@@ -284,7 +283,7 @@ namespace SeltaDex.Deprecated
                 dropDowns[i].VisibleItemCount = Math.Min(10, dropDowns[i].Items.Count);
                 _resourceNames.Add(names);
 
-                if (flag)
+                if (restoreSelection)
                 {
                     int selidx = dropDowns[i].Items.Select(x => x.name).ToList().IndexOf(dropDowns[i].LastValidText);
                     dropDowns[i].Value = Math.Min(dropDowns[i].Items.Count, selidx);
@@ -333,7 +332,7 @@ namespace SeltaDex.Deprecated
             {
                 _lcaDrop0.Value = 0;
             }
-            if (flag)
+            if (restoreSelection)
             {
                 List<string> namelist = _lcaDrop0.Items.Select(x => x.name).ToList();
                 int ret = namelist.FindIndex(str => str.Contains(last_text));
@@ -347,7 +346,7 @@ namespace SeltaDex.Deprecated
         }
 
 
-        bool flag;
+        bool restoreSelection;
 
         protected override void SolveInstance(IGH_DataAccess DA, EvaluationUnit unit)
         {
@@ -373,7 +372,7 @@ namespace SeltaDex.Deprecated
 
             updateResources(out msg, search_str);
 
-            flag = true;
+            restoreSelection = true;
 
 
             LCAProfile lca = new LCAProfile();

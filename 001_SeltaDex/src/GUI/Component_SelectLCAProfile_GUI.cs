@@ -34,9 +34,7 @@ namespace SeltaDex.GUI
         List<Dictionary<string, string>> _dictionaries;
         List<LCAProfile> _resources;
 
-        bool flag = false;
-        bool flag2 = true;
-        string last_search = "";
+        bool restoreSelection = false;
 
 
         public Component_SelectLCAProfile_GUI()
@@ -186,7 +184,7 @@ namespace SeltaDex.GUI
 
         protected override void OnComponentLoaded()
         {
-            flag = true;
+            restoreSelection = true;
             base.OnComponentLoaded();
         }
         protected override void OnComponentReset(GH_ExtendableComponentAttributes attr)
@@ -199,7 +197,7 @@ namespace SeltaDex.GUI
             MenuDropDown obj = (MenuDropDown)sender;
 
             obj.Description = obj.Items[obj.Value].name;
-            flag = false;
+            restoreSelection = false;
             setModelProps();
             // VALUE CHANGED
         }
@@ -208,8 +206,7 @@ namespace SeltaDex.GUI
             MenuDropDown obj = (MenuDropDown)sender;
 
             obj.Description = _resources[obj.Value].FullName;
-            flag = true;
-            flag2 = false;
+            restoreSelection = true;
             setModelProps();
             // VALUE CHANGED
         }
@@ -269,7 +266,7 @@ namespace SeltaDex.GUI
                 menus[i].VisibleItemCount = Math.Min(10, menus[i].Items.Count);
                 _resourceNames.Add(resourceCurrent);
 
-                if (flag)
+                if (restoreSelection)
                 {
                     int location = menus[i].Items.Select<MenuDropDown.Entry, string>(x => x.name).ToList().IndexOf(menus[i].LastValidText);
                     menus[i].Value = Math.Min(menus[i].Items.Count, location);
@@ -333,8 +330,8 @@ namespace SeltaDex.GUI
                 _lcaDrop0.Value = 0;// Value = 0 does not trigger the value change event.
             }
 
-            // Select previously save model if flag is true
-            if (flag)
+            // Select previously save model if restoreSelection is true
+            if (restoreSelection)
             {
                 int location = 0;
                 if (_lcaDrop0.Items.Count > 0 && prevGuid != "")
@@ -380,7 +377,7 @@ namespace SeltaDex.GUI
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, msg);
             }
 
-            flag = true;
+            restoreSelection = true;
             LCAProfile strRes = new LCAProfile();
 
             // return results

@@ -25,7 +25,7 @@ namespace SeltaDex.GUI
         List<Dictionary<string, string>> _dictionaries;
         List<LCA.LCAProfile> _resources;
         private int _maxMenuItemLength = 20, _max_resources_in_dropdown = 100;
-        private bool flag = true;
+        private bool restoreSelection = true;
         #endregion
 
 
@@ -193,7 +193,7 @@ namespace SeltaDex.GUI
         protected override void OnComponentLoaded()
         {
 
-            flag = true;
+            restoreSelection = true;
 
 
 
@@ -208,7 +208,7 @@ namespace SeltaDex.GUI
         {
             MenuDropDown myDrop = (MenuDropDown)sender;
             myDrop.Description = myDrop.Items[myDrop.Value].name;
-            flag = false;
+            restoreSelection = false;
             setModelProps();
         }
         //For the top drop-down box, display the full name of the LCA profile in the selection-panel:
@@ -271,7 +271,7 @@ namespace SeltaDex.GUI
                 dropdownMenus[i].VisibleItemCount = Math.Min(10, dropdownMenus[i].Items.Count);
                 _resourceNames.Add(resourceNames);
 
-                if (flag)
+                if (restoreSelection)
                 {
                     dropdownMenus[i].Value = Math.Min(dropdownMenus[i].Items.Count, menuDropDownValue);
                 }
@@ -325,7 +325,7 @@ namespace SeltaDex.GUI
                 {
                     msg = "Too many Results. Use filters and search text to navigate the database.";
                     _lcaDrop0.AddItem("List is too long!", "List is too long!");
-                    if (flag)
+                    if (restoreSelection)
                     {
                         _lcaDrop0.Value = tmpVal;
                     }
@@ -346,7 +346,7 @@ namespace SeltaDex.GUI
                 _lcaDrop0.Value = 0;
             }
 
-            if (flag)
+            if (restoreSelection)
             {
                 _lcaDrop0.Value = tmpVal;
             }
@@ -418,7 +418,7 @@ namespace SeltaDex.GUI
             }
 
             // handle unit evaluation
-            flag = true;
+            restoreSelection = true;
 
             LCA.LCAProfile res = new LCA.LCAProfile();
 
