@@ -42,7 +42,7 @@ namespace SeltaDex.HelperLibraries
 
                 bool returnCached = false;
 
-                results = Server.API.StartCalculationRequest(consumerId, materials, "Grasshopper", "1.2", new List<string>(), 0, UnitTypes.SI, Server.SecurityToken, Server.OriginartingSystem, returnCached);
+                results = Server.API.StartCalculationRequest(consumerId, materials, "Grasshopper", "1.2", new List<string>(), 0, UnitTypes.SI, Server.SecurityToken, Server.OriginatingSystem, returnCached);
 
 
                 if (results == null)
@@ -91,11 +91,11 @@ namespace SeltaDex.HelperLibraries
 
             if (components[0].UnitTypes == UnitTypes.SI)
             {
-                Server.API.StartCalculationOnWeb(consumerId, materials, "Grasshopper", "1.2", new List<string>(), gross_area, UnitTypes.SI, Server.SecurityToken, Server.OriginartingSystem);
+                Server.API.StartCalculationOnWeb(consumerId, materials, "Grasshopper", "1.2", new List<string>(), gross_area, UnitTypes.SI, Server.SecurityToken, Server.OriginatingSystem);
             }
             else
             {
-                Server.API.StartCalculationOnWeb(consumerId, materials, "Grasshopper", "1.2", new List<string>(), gross_area, UnitTypes.Imperial, Server.SecurityToken, Server.OriginartingSystem);
+                Server.API.StartCalculationOnWeb(consumerId, materials, "Grasshopper", "1.2", new List<string>(), gross_area, UnitTypes.Imperial, Server.SecurityToken, Server.OriginatingSystem);
             }
 
             return 0; 

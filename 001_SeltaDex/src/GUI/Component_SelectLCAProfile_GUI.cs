@@ -308,9 +308,9 @@ namespace SeltaDex.GUI
             //Print Menu
             if (_resources.Count > 0)
             {
-                int maxITemsToShow = Math.Min(_max_resources_in_dropdown, _resources.Count);
+                int maxItemsToShow = Math.Min(_max_resources_in_dropdown, _resources.Count);
 
-                for (int j = 0; j < maxITemsToShow; j++)
+                for (int j = 0; j < maxItemsToShow; j++)
                 {
                     string item = _resources[j].FullName;
                     string guid = _resources[j].Id;

@@ -192,9 +192,9 @@ namespace SeltaDex.GUI
       pnl_tags.Header = "";
       pnl_tags.Expand();
 
-      SeltaDex.UIWidgets.MenuPanel menu_conversions = new SeltaDex.UIWidgets.MenuPanel(0, "panel_tags");
-      menu_conversions.Name = "Enables/Disables tags.";
-      menu_conversions.Header = "Set here the display of tags.";
+      SeltaDex.UIWidgets.MenuPanel menu_tags = new SeltaDex.UIWidgets.MenuPanel(0, "panel_tags");
+      menu_tags.Name = "Enables/Disables tags.";
+      menu_tags.Header = "Set here the display of tags.";
       SeltaDex.UIWidgets.MenuStaticText static_scale = new SeltaDex.UIWidgets.MenuStaticText();
       static_scale.Text = "Display Scale";
       static_scale.Header = "Controls the scale of displayed results.\n";
@@ -202,8 +202,8 @@ namespace SeltaDex.GUI
       this._slider_tagsDisplayScale.Name = "Scale";
       this._slider_tagsDisplayScale.Header = "Scale tags display.";
       this._slider_tagsDisplayScale.ValueChanged += new ValueChangeEventHandler(this._displayScaleSlider__valueChanged);
-      menu_conversions.AddControl(static_scale);
-      menu_conversions.AddControl(this._slider_tagsDisplayScale);
+      menu_tags.AddControl(static_scale);
+      menu_tags.AddControl(this._slider_tagsDisplayScale);
 
       this._tagGrp = new SeltaDex.UIWidgets.MenuRadioButtonGroup(0, "radiogrp_tags");
       this._tagGrp.Direction = SeltaDex.UIWidgets.MenuRadioButtonGroup.LayoutDirection.Vertical;
@@ -246,8 +246,8 @@ namespace SeltaDex.GUI
       this._tagGrp.AddButton(radio_status);
       this._tagGrp.AddButton(radio_comment);
 
-      menu_conversions.AddControl(this._tagGrp);
-      pnl_tags.AddControl(menu_conversions);
+      menu_tags.AddControl(this._tagGrp);
+      pnl_tags.AddControl(menu_tags);
       unit1.AddMenu(pnl_tags);
 
       

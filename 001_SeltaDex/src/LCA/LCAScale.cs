@@ -39,19 +39,19 @@ namespace SeltaDex.Utilities
             localParam = -1.0;
 
             double colorRange0 = 0.0;
-            double nColorRanges = 1.0 / (KeyColors.Count - 1);
+            double colorRangeWidth = 1.0 / (KeyColors.Count - 1);
 
             for (int i = 0; i < KeyColors.Count - 1; i++)
             {
-                if (t >= colorRange0 && t <= colorRange0 + nColorRanges)
+                if (t >= colorRange0 && t <= colorRange0 + colorRangeWidth)
                 {
                     lowBound = KeyColors[i];
                     highBound = KeyColors[i + 1];
-                    localParam = Map(t, colorRange0, colorRange0 + nColorRanges, 0.0, 1.0);
+                    localParam = Map(t, colorRange0, colorRange0 + colorRangeWidth, 0.0, 1.0);
                     return;
                 }
 
-                colorRange0 += nColorRanges;
+                colorRange0 += colorRangeWidth;
             }
         }
 

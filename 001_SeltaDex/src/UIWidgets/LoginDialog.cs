@@ -7,7 +7,7 @@ namespace SeltaDex.UIWidgets
     public class LoginDialog : Dialog<DialogResult>
     {
         private TextBox _textBoxUsername;
-        private PasswordBox _passBoxUsername;
+        private PasswordBox _passBoxPassword;
         public string Username;
         public string Password;
 
@@ -22,7 +22,7 @@ namespace SeltaDex.UIWidgets
         private void InitializeDialog()
         {
             DefaultButton = new Button { Text = "OK" };
-            DefaultButton.Click += (sender, e) => { Username = _textBoxUsername.Text; Password = _passBoxUsername.Text; Close(DialogResult.Ok); };
+            DefaultButton.Click += (sender, e) => { Username = _textBoxUsername.Text; Password = _passBoxPassword.Text; Close(DialogResult.Ok); };
 
             AbortButton = new Button { Text = "Cancel" };
             AbortButton.Click += (sender, e) => { Close(DialogResult.Cancel); };
@@ -33,17 +33,17 @@ namespace SeltaDex.UIWidgets
             _textBoxUsername = new TextBox();
             _textBoxUsername.Width = 200;
             _textBoxUsername.Height = 25;
-            _passBoxUsername = new PasswordBox();
-            _passBoxUsername.Width = 200;
-            _passBoxUsername.Height = 25;
-            _passBoxUsername.PasswordChar = '•';
+            _passBoxPassword = new PasswordBox();
+            _passBoxPassword.Width = 200;
+            _passBoxPassword.Height = 25;
+            _passBoxPassword.PasswordChar = '•';
 
             TableLayout innerTableLayout = new TableLayout
             {
                 Padding = new Padding(5, 10, 5, 5),
                 Spacing = new Size(5, 5),
                 Rows = { new TableRow(label1, new TableCell(_textBoxUsername, true)),
-                         new TableRow(label2, new TableCell(_passBoxUsername, true))
+                         new TableRow(label2, new TableCell(_passBoxPassword, true))
                 }
             };
 
@@ -71,7 +71,7 @@ namespace SeltaDex.UIWidgets
         private void Button_Click(object sender, EventArgs e)
         {
             Username = _textBoxUsername.Text;
-            Password = _passBoxUsername.Text;
+            Password = _passBoxPassword.Text;
             Close(DialogResult.Ok);
         }
 

@@ -15,7 +15,7 @@ namespace SeltaDex.Utilities
     {
         private MenuDropDown _classDrop;
         private int _menuLastValue;
-        private int _maxMenuItemLength = 10;
+        private int _maxVisibleItemCount = 10;
 
         /// <summary>
         /// Initializes a new instance of the Component_CreateConstruction_GUI class.
@@ -122,7 +122,7 @@ namespace SeltaDex.Utilities
                 }
             }
 
-            _classDrop.VisibleItemCount =  Math.Min(_maxMenuItemLength, _classDrop.Items.Count);
+            _classDrop.VisibleItemCount =  Math.Min(_maxVisibleItemCount, _classDrop.Items.Count);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA, EvaluationUnit unit)
@@ -200,23 +200,23 @@ namespace SeltaDex.Utilities
 
             if (groupMaterials)
             {
-                Construction mat = new Construction(elements);
+                Construction construction = new Construction(elements);
 
-                mat.Class = buildingClass;
-                mat.Comment = metaInfo;
+                construction.Class = buildingClass;
+                construction.Comment = metaInfo;
 
-                cons.Add(mat);
+                cons.Add(construction);
             }
             else
             {
                 foreach (Material material in elements)
                 {
-                    Construction mat = new Construction(new List<Material> { material });
+                    Construction construction = new Construction(new List<Material> { material });
 
-                    mat.Class = buildingClass;
-                    mat.Comment = metaInfo;
+                    construction.Class = buildingClass;
+                    construction.Comment = metaInfo;
 
-                    cons.Add(mat);
+                    cons.Add(construction);
                 }
             }
 

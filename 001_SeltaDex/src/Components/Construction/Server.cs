@@ -16,7 +16,7 @@ namespace SeltaDex.Utilities
         public static string ServerError = "";
         public static string SecurityToken_OBSOLETE = "YOUR_OBSOLETE_SECURITY_TOKEN";
         public static string SecurityToken = "YOUR_SECURITY_TOKEN";
-        public static string OriginartingSystem = "Rhino/Grasshopper";
+        public static string OriginatingSystem = "Rhino/Grasshopper";
         public static string HelpURL = "https://help.vendor.example/en/articles/275851";
         
         static Server()

@@ -85,9 +85,9 @@ namespace SeltaDex.LCA
         public override string ToString()
         {
             string allowedUnitsString = "";
-            foreach (string axis in this.AllowedUnits)
+            foreach (string unit in this.AllowedUnits)
             {
-                allowedUnitsString += axis + ", ";
+                allowedUnitsString += unit + ", ";
             }
 
             return "LCA Profile " +
