@@ -123,20 +123,20 @@ namespace SeltaDex.GUI
             Brep brep = geometry as Brep;
             if (brep != null)
             {
-              box.Union(new BoundingBox(brep.Vertices.Select<BrepVertex, Point3d>((Func<BrepVertex, Point3d>) (x => x.Location))));
+              box.Union(new BoundingBox(brep.Vertices.Select(x => x.Location)));
             }
             else
             {
               Surface surface = geometry as Surface;
               if (surface != null)
               {
-                box.Union(new BoundingBox(surface.ToBrep().Vertices.Select<BrepVertex, Point3d>((Func<BrepVertex, Point3d>) (x => x.Location))));
+                box.Union(new BoundingBox(surface.ToBrep().Vertices.Select(x => x.Location)));
               }
               else
               {
                 Mesh mesh = geometry as Mesh;
                 if (mesh != null)
-                  box.Union(new BoundingBox(mesh.Vertices.Select<Point3f, Point3d>((Func<Point3f, Point3d>) (x => new Point3d((double) x.X, (double) x.Y, (double) x.Z)))));
+                  box.Union(new BoundingBox(mesh.Vertices.Select(x => new Point3d(x.X, x.Y, x.Z))));
               }
             }
           }
@@ -155,10 +155,10 @@ namespace SeltaDex.GUI
 
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-      pManager.AddParameter((IGH_Param) new Param_SeltaDex_GUI(), "Construction", "Construction", "Constructions for result visualization.", GH_ParamAccess.tree);
-      ((GH_ParamManager) pManager)[0].Optional = false;
+      pManager.AddParameter(new Param_SeltaDex_GUI(), "Construction", "Construction", "Constructions for result visualization.", GH_ParamAccess.tree);
+      pManager[0].Optional = false;
       pManager.AddColourParameter("Colour", "Col", "Optional range of Colours", GH_ParamAccess.list);
-      ((GH_ParamManager) pManager)[1].Optional = true;
+      pManager[1].Optional = true;
     }
 
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -354,14 +354,14 @@ namespace SeltaDex.GUI
 
     private void UpdateDropDownClass()
     {
-      string str = this._dropDown_class.LastValidText;
+      string lastValidText = this._dropDown_class.LastValidText;
       this._dropDown_class.Clear();
       this._dropDown_class.AddItem("ALL", "ALL");
       foreach (string text in this._component_classes)
       {
         string classstringtrim_ = (text.Length <= Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH ? text : text.Substring(0, Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH));
         
-        if (!this._dropDown_class.Items.Exists((Predicate<MenuDropDown.Entry>) (item => item.name == classstringtrim_)))
+        if (!this._dropDown_class.Items.Exists(item => item.name == classstringtrim_))
           this._dropDown_class.AddItem(text, classstringtrim_);
       }
 
@@ -369,31 +369,29 @@ namespace SeltaDex.GUI
       if (this._dropDown_class.Items.Count <= this._dropDown_class_tempValue)
         return;
 
-      int num1 = this._dropDown_class.Items.Select<MenuDropDown.Entry, string>((Func<MenuDropDown.Entry, string>) (x => x.name)).ToList<string>().IndexOf(str);
-      this._dropDown_class.Value = num1;
+      this._dropDown_class.Value = this._dropDown_class.Items.Select(x => x.name).ToList().IndexOf(lastValidText);
     }
 
     private void UpdateDropDownMaterial()
     {
       //Initial Value & menu
-      string str = this._dropDown_material.LastValidText;
+      string lastValidText = this._dropDown_material.LastValidText;
       this._dropDown_material.Clear();
       this._dropDown_material.AddItem("ALL", "ALL");
 
-      List<string> full_names = this._element_FullNames.Values.SelectMany<List<string>, string>((Func<List<string>, IEnumerable<string>>) (v => (IEnumerable<string>) v)).ToList<string>();
-      foreach (string str1 in full_names)
+      List<string> full_names = this._element_FullNames.Values.SelectMany(v => v).ToList();
+      foreach (string fullName in full_names)
       {
-        string display_name = str1.Length <= Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH ? str1 : str1.Substring(0, Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH);
-        if (!this._dropDown_material.Items.Exists((Predicate<MenuDropDown.Entry>) (item => item.content == display_name)))
-          this._dropDown_material.AddItem(str1, display_name);
+        string display_name = fullName.Length <= Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH ? fullName : fullName.Substring(0, Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH);
+        if (!this._dropDown_material.Items.Exists(item => item.content == display_name))
+          this._dropDown_material.AddItem(fullName, display_name);
       }
 
       this._dropDown_material.VisibleItemCount = Math.Min(Component_VisualizeResults_GUI.MAXIMUM_MENU_COUNT, this._dropDown_material.Items.Count);
       if (this._dropDown_material.Items.Count <= this._dropDown_material_tempValue)
         return;
 
-      int num = this._dropDown_material.Items.Select<MenuDropDown.Entry, string>((Func<MenuDropDown.Entry, string>) (x => x.name)).ToList<string>().IndexOf(str);
-      this._dropDown_material.Value = num;
+      this._dropDown_material.Value = this._dropDown_material.Items.Select(x => x.name).ToList().IndexOf(lastValidText);
     }
 
     private void _displayScaleSlider__valueChanged(object sender, EventArgs e)
@@ -438,7 +436,7 @@ namespace SeltaDex.GUI
       SeltaDex.UIWidgets.MenuDropDown menuDropDown = (SeltaDex.UIWidgets.MenuDropDown) sender;
       string activeMenuEntry = menuDropDown.Items[menuDropDown.Value].name;
       this._dropDown_class_tempValue = menuDropDown.Value;
-      this._activeClassFilter = this._component_classes.Find((Predicate<string>) (str => str.Equals(activeMenuEntry)));
+      this._activeClassFilter = this._component_classes.Find(str => str.Equals(activeMenuEntry));
       menuDropDown.Description = this._activeClassFilter;
 
       // update results with user selection
@@ -453,11 +451,10 @@ namespace SeltaDex.GUI
       this._dropDown_material_tempValue = menu.Value;
 
       // store material names
-      List<string> full_names = new List<string>();
-      full_names = this._element_FullNames.Values.SelectMany<List<string>, string>((Func<List<string>, IEnumerable<string>>) (v => (IEnumerable<string>) v)).ToList<string>();
+      List<string> full_names = this._element_FullNames.Values.SelectMany(v => v).ToList();
 
       // compare selection name to material names
-      this._activeMaterialFilter = full_names.Find((Predicate<string>) (str => str.Equals(menu.Items[menu.Value].name)));
+      this._activeMaterialFilter = full_names.Find(str => str.Equals(menu.Items[menu.Value].name));
       // update menu selection description
       menu.Description = this._activeMaterialFilter;
 
@@ -493,15 +490,15 @@ namespace SeltaDex.GUI
         return;
       }
 
-      List<GH_SeltaDex> list = ((IEnumerable<IGH_Goo>)data.AllData(false)).Select<IGH_Goo, GH_SeltaDex>((Func<IGH_Goo, GH_SeltaDex>)(obj => obj as GH_SeltaDex)).ToList<GH_SeltaDex>();
-      if (list.Any<GH_SeltaDex>((Func<GH_SeltaDex, bool>)(x => x == null)) || list.Count == 0)
+      List<GH_SeltaDex> list = data.AllData(false).Select(obj => obj as GH_SeltaDex).ToList();
+      if (list.Any(x => x == null) || list.Count == 0)
       {
         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Provide valid LCA Components.");
       }
       else
       {
-        this._lca_components = list.Select<GH_SeltaDex, Construction>((Func<GH_SeltaDex, Construction>) (lca => lca.Value as Construction)).ToList<Construction>();
-        if (!this._lca_components.Any<Construction>((Func<Construction, bool>) (x => x.ResultAbsolute > 0.0)))
+        this._lca_components = list.Select(lca => lca.Value as Construction).ToList();
+        if (!this._lca_components.Any(x => x.ResultAbsolute > 0.0))
           return;
 
         DA.GetDataList<Color>(1, source);
@@ -523,8 +520,7 @@ namespace SeltaDex.GUI
             this._component_geometry.Add(c.GeometryBase);
             this._component_classes.Add(c.Class);
 
-            string str = c.Comment == null ? "-" : c.Comment;
-            this._component_comment.Add(str);
+            this._component_comment.Add(c.Comment == null ? "-" : c.Comment);
             this._component_status.Add(c.Status);
             this._component_resultAbsolute.Add(c.ResultAbsolute);
             this._component_resultByVolume.Add(c.ResultByVolume);
@@ -539,29 +535,28 @@ namespace SeltaDex.GUI
 
             this._component_drawActivity.Add(true);
 
-            List<string> stringList1 = new List<string>();
-            List<string> stringList2 = new List<string>();
-            List<string> stringList3 = new List<string>();
-            List<string> stringList4 = new List<string>();
-            List<string> stringList5 = new List<string>();
-            List<string> stringList6 = new List<string>();
+            List<string> ids = new List<string>();
+            List<string> searchStrings = new List<string>();
+            List<string> fullNames = new List<string>();
+            List<string> materialNames = new List<string>();
+            List<string> subTypes = new List<string>();
+            List<string> areas = new List<string>();
             foreach (LCA.Material element in c.Elements)
             {
               LCAProfile resource = element.Resource;
-              stringList1.Add(resource.Id);
-              stringList2.Add(resource.SearchString);
-              stringList3.Add(resource.FullName);
-              string str1 = resource.FullName.Length > Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH ? resource.FullName.Substring(0, Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH) : resource.FullName;
-              stringList4.Add(str1);
-              stringList5.Add(resource.SubType);
-              stringList6.Add(resource.Area);
+              ids.Add(resource.Id);
+              searchStrings.Add(resource.SearchString);
+              fullNames.Add(resource.FullName);
+              materialNames.Add(resource.FullName.Length > Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH ? resource.FullName.Substring(0, Component_VisualizeResults_GUI.MAXIMUM_MENU_ITEM_LENGTH) : resource.FullName);
+              subTypes.Add(resource.SubType);
+              areas.Add(resource.Area);
             }
-            this._element_ids.Add(c.Id, stringList1);
-            this._element_searchStrings.Add(c.Id, stringList2);
-            this._element_FullNames.Add(c.Id, stringList3);
-            this._element_MaterialNames.Add(c.Id, stringList4);
-            this._element_SubTypes.Add(c.Id, stringList5);
-            this._element_areas.Add(c.Id, stringList6);
+            this._element_ids.Add(c.Id, ids);
+            this._element_searchStrings.Add(c.Id, searchStrings);
+            this._element_FullNames.Add(c.Id, fullNames);
+            this._element_MaterialNames.Add(c.Id, materialNames);
+            this._element_SubTypes.Add(c.Id, subTypes);
+            this._element_areas.Add(c.Id, areas);
           }
         }
         for (int index = 0; index < this._lca_components.Count; ++index)
@@ -572,7 +567,7 @@ namespace SeltaDex.GUI
 
         this._update_component();
         
-        DA.SetDataList(0, (System.Collections.IEnumerable)this._lca_components_filtered);
+        DA.SetDataList(0, this._lca_components_filtered);
       }
     }
 
@@ -597,7 +592,7 @@ namespace SeltaDex.GUI
 
         if (this._dropDown_class.Value == 0 && this._dropDown_material.Value != 0)
         {
-          if (this._element_FullNames[this._lca_components[index].Id].Exists((Predicate<string>) (s => s.Equals(this._activeMaterialFilter))))
+          if (this._element_FullNames[this._lca_components[index].Id].Exists(s => s.Equals(this._activeMaterialFilter)))
             this._component_drawActivity[index] = true;
           else
             this._component_drawActivity[index] = false;
@@ -605,9 +600,8 @@ namespace SeltaDex.GUI
         
         if (this._dropDown_class.Value != 0 && this._dropDown_material.Value != 0)
         {
-          string str1 = this._lca_components[index].Class;
           List<string> list = this._element_FullNames[this._lca_components[index].Id];
-          if (str1 == this._activeClassFilter && list.Exists((Predicate<string>) (s => s.Equals(this._activeMaterialFilter))))
+          if (this._lca_components[index].Class == this._activeClassFilter && list.Exists(s => s.Equals(this._activeMaterialFilter)))
             this._component_drawActivity[index] = true;
           else
             this._component_drawActivity[index] = false;
@@ -629,9 +623,9 @@ namespace SeltaDex.GUI
             {
               string str = "";
               if (elementMaterialName.Value.Count > 1)
-                str = string.Join("\n", ((IEnumerable<string>) elementMaterialName.Value).Select<string, string>((Func<string, int, string>) ((v, i) => string.Format("Item-{0:00}: {1}", (object) (i + 1), (object) v))).ToArray<string>());
+                str = string.Join("\n", elementMaterialName.Value.Select((v, i) => string.Format("Item-{0:00}: {1}", i + 1, v)).ToArray());
               else
-                str = elementMaterialName.Value.First<string>();
+                str = elementMaterialName.Value.First();
               this._displayTags.Add(str);
             }
             break;
@@ -639,25 +633,25 @@ namespace SeltaDex.GUI
             this._displayTags = this._component_units;
             break;
           case 2:
-            this._displayTags = this._component_classes.ToList<string>();
+            this._displayTags = this._component_classes.ToList();
             break;
           case 3:
-            this._displayTags = this._component_resultAbsolute.Select<double, string>((Func<double, string>) (dbl => Math.Round(dbl, 0).ToString())).ToList<string>();
+            this._displayTags = this._component_resultAbsolute.Select(dbl => Math.Round(dbl, 0).ToString()).ToList();
             break;
           case 4:
-            this._displayTags = this._component_resultByVolume.Select<double, string>((Func<double, string>) (dbl => Math.Round(dbl, 2).ToString())).ToList<string>();
+            this._displayTags = this._component_resultByVolume.Select(dbl => Math.Round(dbl, 2).ToString()).ToList();
             break;
           case 5:
-            this._displayTags = this._dic_resultByClass.Select<KeyValuePair<string, double>, string>((Func<KeyValuePair<string, double>, string>) (x => "Class " + x.Key + Environment.NewLine + x.Value.ToString("e2", (IFormatProvider) CultureInfo.InvariantCulture))).ToList<string>();
+            this._displayTags = this._dic_resultByClass.Select(x => "Class " + x.Key + Environment.NewLine + x.Value.ToString("e2", CultureInfo.InvariantCulture)).ToList();
             break;
           case 6:
-            this._displayTags = this._component_resultShare.Select<double, string>((Func<double, string>) (dbl => Math.Round(dbl, 2).ToString())).ToList<string>();
+            this._displayTags = this._component_resultShare.Select(dbl => Math.Round(dbl, 2).ToString()).ToList();
             break;
           case 7:
-            this._displayTags = this._component_intensityQuintile.Select<double, string>((Func<double, string>) (dbl => Math.Round(dbl, 2).ToString())).ToList<string>();
+            this._displayTags = this._component_intensityQuintile.Select(dbl => Math.Round(dbl, 2).ToString()).ToList();
             break;
           case 8:
-            this._displayTags = this._component_absoluteShareQuintile.Select<double, string>((Func<double, string>) (dbl => Math.Round(dbl, 2).ToString())).ToList<string>();
+            this._displayTags = this._component_absoluteShareQuintile.Select(dbl => Math.Round(dbl, 2).ToString()).ToList();
             break;
           case 9:
             this._displayTags = this._component_status;
@@ -715,9 +709,9 @@ namespace SeltaDex.GUI
 
         if (this._lowBoundScale != 0 || this._highBoundScale != 100.0)
         {
-          double num1 = this.Map(this._lowBoundScale, 0.0, 100.0, this._lowBound, this._highBound);
-          double num2 = this.Map(this._highBoundScale, 0.0, 100.0, this._lowBound, this._highBound);
-          t = this.Map(t, this._lowBound, this._highBound, num1, num2);
+          double scaledLowBound = this.Map(this._lowBoundScale, 0.0, 100.0, this._lowBound, this._highBound);
+          double scaledHighBound = this.Map(this._highBoundScale, 0.0, 100.0, this._lowBound, this._highBound);
+          t = this.Map(t, this._lowBound, this._highBound, scaledLowBound, scaledHighBound);
         }
 
         double normalizedParameter = this.Map(t, this._lowBound, this._highBound, 0.0, 1.0);
@@ -829,17 +823,17 @@ namespace SeltaDex.GUI
       {
         List<Point3d> points = new List<Point3d>();
         Dictionary<string, List<Point3d>> dictionary = new Dictionary<string, List<Point3d>>();
-        List<string> stringList1 = this._displayTags.ToList<string>();
-        List<string> stringList2 = new List<string>();
-        int num1 = 0;
+        List<string> allTags = this._displayTags.ToList();
+        List<string> classTags = new List<string>();
+        int removedTags = 0;
         for (int index = 0; index < this._component_geometry.Count; ++index)
         {
           if (!this._component_drawActivity[index])
           {
             if (this._activeTagIndex != 5)
             {
-              this._displayTags.RemoveAt(index - num1);
-              ++num1;
+              this._displayTags.RemoveAt(index - removedTags);
+              ++removedTags;
           }
           }
           else
@@ -889,41 +883,41 @@ namespace SeltaDex.GUI
         //processing for result by class
         if (this._activeTagIndex == 5)
         {
-          foreach (string key1 in dictionary.Keys)
+          foreach (string className in dictionary.Keys)
           {
 
             if (points.Count == 0)
             {
-              points.Add(dictionary[key1][0]);
+              points.Add(dictionary[className][0]);
             }
             else
             {
-              List<double> doubleList = new List<double>();
+              List<double> nearestDistances = new List<double>();
 
-              for (int index = 0; index < dictionary[key1].Count; ++index)
+              for (int index = 0; index < dictionary[className].Count; ++index)
               {
-                double num2 = double.MaxValue;
+                double nearestDistance = double.MaxValue;
                 for (int index1 = 0; index1 < points.Count; ++index1)
                 {
-                  double num3 = dictionary[key1][index].DistanceTo(points[index1]);
-                  if (num3 < num2)
-                    num2 = num3;
+                  double distance = dictionary[className][index].DistanceTo(points[index1]);
+                  if (distance < nearestDistance)
+                    nearestDistance = distance;
                 }
-                doubleList.Add(num2);
+                nearestDistances.Add(nearestDistance);
               }
 
-              Point3d point3d = dictionary[key1][doubleList.IndexOf(doubleList.Max())];
+              Point3d point3d = dictionary[className][nearestDistances.IndexOf(nearestDistances.Max())];
               points.Add(point3d);
             }
           }
-          List<string> list = this._dic_resultByClass.Keys.Select<string, string>((Func<string, string>) (x => x.ToString())).ToList<string>();
+          List<string> list = this._dic_resultByClass.Keys.ToList();
 
           for (int index = 0; index < this._dic_resultByClass.Count; ++index)
           {
             if (dictionary.ContainsKey(list[index]))
-              stringList2.Add(this._displayTags[index]);           
+              classTags.Add(this._displayTags[index]);           
           }
-          this._displayTags = stringList2;
+          this._displayTags = classTags;
         }
         for (int index = 0; index < points.Count; ++index)
         {
@@ -936,25 +930,21 @@ namespace SeltaDex.GUI
             args.Viewport.GetFrustumNearPlane(out frustumNearPlane); // get camera frustum near plane
 
             // translation vectors
-            Vector3d num3 = Vector3d.Add(frustumNearPlane.XAxis, frustumNearPlane.YAxis);
+            Vector3d v1 = Vector3d.Add(frustumNearPlane.XAxis, frustumNearPlane.YAxis);
             Vector3d v2 = frustumNearPlane.XAxis;
-            num3 *= 0.4;
+            v1 *= 0.4;
             v2 *= 0.2;
 
-            Point3d p = Point3d.Add(points[index], num3);
+            Point3d p = Point3d.Add(points[index], v1);
             Point3d point3d2 = Point3d.Add(p, v2);
             //  lines
             // origing to text
-            GH_Line num4 = new GH_Line(new Line(points[index], p));
+            args.Display.DrawLine(new Line(points[index], p), Color.Black);
             // kink in line
-            GH_Line num5 = new GH_Line(new Line(p, point3d2));
-
-            args.Display.DrawLine(num4.Value, Color.Black);
-            args.Display.DrawLine(num5.Value, Color.Black);
+            args.Display.DrawLine(new Line(p, point3d2), Color.Black);
 
             // point on top of mesh
-            GH_Point num7 = new GH_Point(points[index]);
-            args.Display.DrawPoint(num7.Value, Rhino.Display.PointStyle.RoundSimple, 2, Color.Black);
+            args.Display.DrawPoint(points[index], Rhino.Display.PointStyle.RoundSimple, 2, Color.Black);
 
             // where the text stars
             frustumNearPlane.Origin = point3d2;            
@@ -963,7 +953,7 @@ namespace SeltaDex.GUI
             args.Display.EnableDepthTesting(true);
           }
         }
-        this._displayTags = stringList1;
+        this._displayTags = allTags;
       }
 
       base.DrawViewportMeshes(args);    
@@ -973,7 +963,7 @@ namespace SeltaDex.GUI
     {
       Point3d point3d = new Point3d(0.0, 0.0, 0.0);
       for (int index = 0; index < brep.Vertices.Count; ++index)
-        point3d += brep.Vertices[index].Location / (double) brep.Vertices.Count;
+        point3d += brep.Vertices[index].Location / brep.Vertices.Count;
       return point3d;
     }
 
@@ -982,7 +972,7 @@ namespace SeltaDex.GUI
       Point3d point3d = new Point3d(0.0, 0.0, 0.0);
 
       foreach (Point3f vertex in mesh.Vertices)
-        point3d += new Point3d((double)vertex.X, (double)vertex.Y, (double)vertex.Z) / (double)mesh.Vertices.Count;
+        point3d += new Point3d(vertex.X, vertex.Y, vertex.Z) / mesh.Vertices.Count;
 
       return point3d;
     }
@@ -995,8 +985,7 @@ namespace SeltaDex.GUI
         attr.ColorSource = ObjectColorSource.ColorFromObject;
         attr.ObjectColor = this._display_colors[index];
 
-        Guid id;
-        id = new Guid();
+        Guid id = new Guid();
 
         GeometryBase geometry = this._component_geometry[index];
 
@@ -1038,7 +1027,8 @@ namespace SeltaDex.GUI
 
     protected override string HtmlHelp_Source()
     {
-      return new GH_HtmlFormatter((IGH_InstanceDescription) this)
+      return new GH_HtmlFormatter(this)
+
       {
         Title = this.Name,
         Description = "<p>" + this.Description + "<br><br><br><b>More information in Customer Support Center:</b></p>",
