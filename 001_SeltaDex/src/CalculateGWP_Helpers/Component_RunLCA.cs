@@ -311,7 +311,7 @@ namespace SeltaDex.HelperLibraries
             for (int idx = 0; idx < components.Count; idx++)
             {
 
-                components[idx].ResultShare = Math.Round((components[idx].ResultAbsolute / (double)totalResults) * 100, 1);
+                components[idx].ResultShare = Math.Round((components[idx].ResultAbsolute / totalResults) * 100, 1);
 
                 string key = components[idx].Elements[0].Resource.FullName + components[idx].Elements[0].Units + components[idx].Class;
 

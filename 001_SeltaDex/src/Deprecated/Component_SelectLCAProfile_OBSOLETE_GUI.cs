@@ -86,7 +86,7 @@ namespace SeltaDex.Deprecated
                 Text = "LCA Profile",
                 Header = "Choose LCA Profile."
             };
-            submenu0.AddControl((MenuControl)static_label2);
+            submenu0.AddControl(static_label2);
 
 
             _lcaDrop0 = new MenuDropDown(0, "dropdown1", "LCA Profile");
@@ -126,7 +126,7 @@ namespace SeltaDex.Deprecated
                 Text = "Map to",
                 Header = "Filter for data domains"
             };
-            submenu1.AddControl((MenuControl)static_label1);
+            submenu1.AddControl(static_label1);
 
 
             _lcaDrop1 = new MenuDropDown(1, "dropdown1", "data domains");
@@ -143,7 +143,7 @@ namespace SeltaDex.Deprecated
                 Text = "Data Source",
                 Header = "Filter for Data Source"
             };
-            submenu1.AddControl((MenuControl)static_label6);
+            submenu1.AddControl(static_label6);
 
 
             _lcaDrop5 = new MenuDropDown(5, "dropdown5", "epdPrograms");
@@ -160,7 +160,7 @@ namespace SeltaDex.Deprecated
                 Text = "Country",
                 Header = "Filter for countries"
             };
-            submenu1.AddControl((MenuControl)static_label3);
+            submenu1.AddControl(static_label3);
 
             _lcaDrop2 = new MenuDropDown(2, "dropdown2", "countries");
             _lcaDrop2.ValueChanged += new ValueChangeEventHandler(this._loadDrop__valueChanged);
@@ -176,7 +176,7 @@ namespace SeltaDex.Deprecated
                 Text = "Material",
                 Header = "Filter for subtypes"
             };
-            submenu1.AddControl((MenuControl)static_label4);
+            submenu1.AddControl(static_label4);
             _lcaDrop3 = new MenuDropDown(3, "dropdown3", "subtypes");
             _lcaDrop3.ValueChanged += new ValueChangeEventHandler(this._loadDrop__valueChanged);
             _lcaDrop3.Header = "Filter for subtypes.\n";
@@ -191,7 +191,7 @@ namespace SeltaDex.Deprecated
                 Text = "Type",
                 Header = "Filter for types"
             };
-            submenu1.AddControl((MenuControl)static_label5);
+            submenu1.AddControl(static_label5);
             _lcaDrop4 = new MenuDropDown(4, "dropdown4", "types");
             _lcaDrop4.ValueChanged += new ValueChangeEventHandler(this._loadDrop__valueChanged);
             _lcaDrop4.Header = "Filter for types.\n";

@@ -1028,7 +1028,6 @@ namespace SeltaDex.GUI
     protected override string HtmlHelp_Source()
     {
       return new GH_HtmlFormatter(this)
-
       {
         Title = this.Name,
         Description = "<p>" + this.Description + "<br><br><br><b>More information in Customer Support Center:</b></p>",

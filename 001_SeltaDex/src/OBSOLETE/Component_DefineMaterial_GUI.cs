@@ -91,7 +91,6 @@ namespace SeltaDex.Deprecated
 
         private void _unitsDrop__valueChanged(object sender, EventArgs e)
         {
-            MenuDropDown obj = (MenuDropDown)sender;
             setModelProps();
             return;
         }

@@ -51,14 +51,14 @@ namespace SeltaDex.UIWidgets
 
                 if (this.Empty)
                 {
-                    PointF point = new PointF(this.CanvasPivot.X + (float)((double)this.Width / 2.0), this.CanvasBounds.Y + 2f);
+                    PointF point = new PointF(this.CanvasPivot.X + this.Width / 2f, this.CanvasBounds.Y + 2f);
                     graphics.DrawRectangle(pen, GH_Attr_Widget.Convert(this.CanvasBounds));
                     graphics.FillRectangle(header1, this.CanvasBounds);
                     graphics.DrawString(this._emptyText, this.CustomFont ?? WidgetServer.Instance.DropdownFont, absblack, point, drawFormat);
                 }
                 else
                 {
-                    PointF point = new PointF(this.CanvasPivot.X + (float)((double)this.Width / 2.0), this.CanvasBounds.Y + 2f);
+                    PointF point = new PointF(this.CanvasPivot.X + this.Width / 2f, this.CanvasBounds.Y + 2f);
                     graphics.DrawRectangle(pen, GH_Attr_Widget.Convert(this.CanvasBounds));
                     graphics.FillRectangle(Brushes.White, this.CanvasBounds);
                     graphics.DrawString(this._items[this.current_value].content, this.CustomFont ?? WidgetServer.Instance.DropdownFont, absblack, point, drawFormat);
@@ -104,14 +104,14 @@ namespace SeltaDex.UIWidgets
                 }
                 else if (index == this._dropMenu.Value)
                     brush = Brushes.LightBlue;
-                Rectangle rect = new Rectangle((int)this.Transform.X, (int)this.Transform.Y + 20 * num, (int)this.Width, 20);
+                Rectangle rect = new Rectangle((int)this.Transform.X, (int)this.Transform.Y + (int)RowHeight * num, (int)this.Width, (int)RowHeight);
                 graphics.FillRectangle(brush, rect);
-                graphics.DrawString(this._dropMenu.Items[index].content, this.CustomFont ?? WidgetServer.Instance.DropdownFont, brush1, (RectangleF)rect, drawFormat);
+                graphics.DrawString(this._dropMenu.Items[index].content, this.CustomFont ?? WidgetServer.Instance.DropdownFont, brush1, rect, drawFormat);
                 ++num;
             }
             this._scrollBar.Render(args);
             graphics.FillRectangle(new SolidBrush(Color.FromArgb(120, 80, 80, 80)), this._resizeBox);
-            graphics.DrawString("+", this.CustomFont ?? WidgetServer.Instance.DropdownFont, new SolidBrush(Color.FromArgb((int)byte.MaxValue, 0, 0, 0)), (float)this._resizeBox.Location.X + 5f, (float)(this._resizeBox.Location.Y - 3), drawFormat);
+            graphics.DrawString("+", this.CustomFont ?? WidgetServer.Instance.DropdownFont, new SolidBrush(Color.FromArgb(255, 0, 0, 0)), this._resizeBox.Location.X + 5f, this._resizeBox.Location.Y - 3, drawFormat);
         }
     }
 }

@@ -72,7 +72,6 @@ namespace SeltaDex.GUI
 
         private void _unitsDrop__valueChanged(object sender, EventArgs e)
         {
-            MenuDropDown ddl = (MenuDropDown)sender;
             this.setModelProps();
         }
 
