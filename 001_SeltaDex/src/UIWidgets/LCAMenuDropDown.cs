@@ -92,22 +92,22 @@ namespace SeltaDex.UIWidgets
             Pen pen = new Pen(Brushes.Black);
             graphics.DrawRectangle(pen, this._contentBox);
             graphics.FillRectangle(Brushes.White, this._contentBox);
-            int num = 0;
+            int row = 0;
             for (int index = this._tempStart; index < this._tempStart + this._maxLen; ++index)
             {
                 Brush brush = Brushes.White;
-                Brush brush1 = Brushes.Black;
+                Brush textBrush = Brushes.Black;
                 if (index == this._tempActive)
                 {
                     brush = Brushes.Blue;
-                    brush1 = Brushes.White;
+                    textBrush = Brushes.White;
                 }
                 else if (index == this._dropMenu.Value)
                     brush = Brushes.LightBlue;
-                Rectangle rect = new Rectangle((int)this.Transform.X, (int)this.Transform.Y + (int)RowHeight * num, (int)this.Width, (int)RowHeight);
+                Rectangle rect = new Rectangle((int)this.Transform.X, (int)this.Transform.Y + (int)RowHeight * row, (int)this.Width, (int)RowHeight);
                 graphics.FillRectangle(brush, rect);
-                graphics.DrawString(this._dropMenu.Items[index].content, this.CustomFont ?? WidgetServer.Instance.DropdownFont, brush1, rect, drawFormat);
-                ++num;
+                graphics.DrawString(this._dropMenu.Items[index].content, this.CustomFont ?? WidgetServer.Instance.DropdownFont, textBrush, rect, drawFormat);
+                ++row;
             }
             this._scrollBar.Render(args);
             graphics.FillRectangle(new SolidBrush(Color.FromArgb(120, 80, 80, 80)), this._resizeBox);
