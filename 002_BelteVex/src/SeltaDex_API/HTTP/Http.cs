@@ -14,7 +14,6 @@ using Microsoft.Win32;
 using System.Globalization;
 using System.Net.NetworkInformation;
 using System.Linq;
-using System.Net;
 
 namespace SeltaDex
 {
@@ -455,9 +454,7 @@ namespace SeltaDex
 
             statusCode = HttpStatusCode.NotFound;
 
-            HttpWebResponse response = null;
-
-            response = GetForm(url, "Revit", out statusCode);
+            HttpWebResponse response = GetForm(url, "Revit", out statusCode);
 
             if (statusCode == HttpStatusCode.OK)
             {
@@ -467,11 +464,7 @@ namespace SeltaDex
                 return response.GetResponseStream();
             }
 
-            switch (statusCode)
-            {
-                default:
-                    return null;
-            }
+            return null;
         }
 
         public static string ToQueryString(NameValueCollection nvc)
@@ -719,8 +712,6 @@ namespace SeltaDex
                     RestRequest request = new RestRequest();
                     RestClient client = new RestClient(URL);
 
-                    request = new RestRequest();
-
                     request.AddHeader("Accept", "application/json");
                     request.Method = Method.GET;
 
@@ -730,7 +721,7 @@ namespace SeltaDex
                     string fileContent = File.ReadAllText(temppath);
                     try
                     {
-                        JObject o = JObject.Parse(fileContent);
+                        JObject.Parse(fileContent);
                         File.WriteAllBytes(path, response);
                     }
                     catch
