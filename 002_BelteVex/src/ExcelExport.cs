@@ -181,7 +181,7 @@ namespace SeltaDex
                         if (hasCostPerUnit)
                         {
                             if (entry.UnitCost.HasValue)
-                                materialRow.GetCell(cellNumber).SetCellValue((double)entry.UnitCost.Value);
+                                materialRow.GetCell(cellNumber).SetCellValue(entry.UnitCost.Value);
 
                             cellNumber++;
                         }
@@ -189,7 +189,7 @@ namespace SeltaDex
                         if (hasMaintenanceCostPerUnit)
                         {
                             if (entry.AnnualMaintanceCost.HasValue)
-                                materialRow.GetCell(cellNumber).SetCellValue((double)entry.AnnualMaintanceCost.Value);
+                                materialRow.GetCell(cellNumber).SetCellValue(entry.AnnualMaintanceCost.Value);
 
                             cellNumber++;
                         }
@@ -205,7 +205,7 @@ namespace SeltaDex
                         materialRow.GetCell(cellNumber++).SetCellValue(entry.ResourceId);
 
                         if (entry.Solidity.HasValue)
-                            materialRow.GetCell(cellNumber).SetCellValue((double)entry.Solidity.Value);
+                            materialRow.GetCell(cellNumber).SetCellValue(entry.Solidity.Value);
 
                         cellNumber++;
 
@@ -214,7 +214,7 @@ namespace SeltaDex
                             materialRow.GetCell(cellNumber++).SetCellValue(entry.SpecificationKey);
 
                             if (entry.SpecificationValue.HasValue)
-                                materialRow.GetCell(cellNumber).SetCellValue((double)entry.SpecificationValue.Value);
+                                materialRow.GetCell(cellNumber).SetCellValue(entry.SpecificationValue.Value);
                         }
 
                         if (isWarnings)
@@ -222,10 +222,10 @@ namespace SeltaDex
 
                         if (entry.Solidity.HasValue)
                         {
-                            materialRow.GetCell(volumeIndex).SetCellValue(entry.Volume * (double)entry.Solidity.Value / 100d);
+                            materialRow.GetCell(volumeIndex).SetCellValue(entry.Volume * entry.Solidity.Value / 100d);
 
                             if (entry.Unit.Equals("M3"))
-                                materialRow.GetCell(quantityIndex).SetCellValue(entry.Quantity * (double)entry.Solidity.Value / 100d);
+                                materialRow.GetCell(quantityIndex).SetCellValue(entry.Quantity * entry.Solidity.Value / 100d);
 
                             if (string.IsNullOrEmpty(entry.Comment))
                                 materialRow.GetCell(commentIndex).SetCellValue(string.Format(Resource.CommentSolidityEmptyFormat, entry.Solidity.Value));
@@ -289,7 +289,7 @@ namespace SeltaDex
 
             int nCol = 4;
 
-            var nullRow = sheet.CreateRow(rowNumber);
+            sheet.CreateRow(rowNumber);
             var grossAreaRow = sheet.CreateRow(rowNumber + 1);
 
             for (int c = 0; c < nCol; c++) grossAreaRow.CreateCell(c);
@@ -300,14 +300,14 @@ namespace SeltaDex
             grossAreaRow.GetCell(3).SetCellValue("m2");
         }
 
-        private void FillGross(int rowNumber, XSSFSheet sheet, double grossArea, UnitTypes unittpye)
+        private void FillGross(int rowNumber, XSSFSheet sheet, double grossArea, UnitTypes unitType)
         {
             if (grossArea <= 0)
                 return;
 
             int nCol = 4;
 
-            var nullRow = sheet.CreateRow(rowNumber);
+            sheet.CreateRow(rowNumber);
             var grossAreaRow = sheet.CreateRow(rowNumber + 1);
 
             for (int c = 0; c < nCol; c++) grossAreaRow.CreateCell(c);
@@ -316,7 +316,7 @@ namespace SeltaDex
             grossAreaRow.GetCell(1).SetCellValue("Gross Internal Floor Area");
             grossAreaRow.GetCell(2).SetCellValue(grossArea);
 
-            if (unittpye == UnitTypes.In)
+            if (unitType == UnitTypes.In)
                 grossAreaRow.GetCell(3).SetCellValue("sq ft");
             else
                 grossAreaRow.GetCell(3).SetCellValue("m2");

@@ -54,9 +54,9 @@ namespace SeltaDex
                 int warningIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "WARNINGS"; });
                 int thicknessIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "THICKNESS"; });
                 int unitIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "UNIT"; });
-                int warningTypeIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "TYPE"; });
-                int warningUserClassificationIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "USERCLASSIFICATION"; });
-                int warningCategoryIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "CATEGORY"; });
+                int typeIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "TYPE"; });
+                int userClassificationIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "USERCLASSIFICATION"; });
+                int categoryIndex = header.Cells.FindIndex((ICell c) => { return c.StringCellValue.ToUpper() == "CATEGORY"; });
 
                 double totalResultAbsolute = 0;
                 for (int i = 1; i < sheet.LastRowNum + 1; i++)
@@ -75,21 +75,21 @@ namespace SeltaDex
                     calculationResult.Warning = GetStringResult(row, warningIndex);
                     string thickness = GetStringResult(row, thicknessIndex);
                     calculationResult.Unit = GetStringResult(row, unitIndex);
-                    calculationResult.Type = GetStringResult(row, warningTypeIndex);
+                    calculationResult.Type = GetStringResult(row, typeIndex);
                     //QA Warnings
-                    calculationResult.UserClassification = GetStringResult(row, warningUserClassificationIndex);
-                    calculationResult.Category = GetStringResult(row, warningCategoryIndex);
+                    calculationResult.UserClassification = GetStringResult(row, userClassificationIndex);
+                    calculationResult.Category = GetStringResult(row, categoryIndex);
 
-                    double temp = 0;
-                    double.TryParse(thickness, out temp);
-                    calculationResult.IsValidThickness = !(temp == 0);
+                    double localThickness = 0;
+                    double.TryParse(thickness, out localThickness);
+                    calculationResult.IsValidThickness = !(localThickness == 0);
 
-                    double temp2 = -1;
+                    double invariantThickness = -1;
                     if (thickness.Trim() != "")
                     {
-                        double.TryParse(thickness.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out temp2);
+                        double.TryParse(thickness.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out invariantThickness);
                     }
-                    calculationResult.Thickness = temp2;
+                    calculationResult.Thickness = invariantThickness;
                     totalResultAbsolute += calculationResult.ResultAbsolute;
                     results.Add(calculationResult);
                 }
