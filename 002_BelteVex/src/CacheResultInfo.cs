@@ -5,7 +5,6 @@ namespace SeltaDex
     public class CacheResultInfo : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        private event PropertyChangedEventHandler INotifyPropertyChanged_PropertyChanged;
 
         private void RaisePropertyChanged(string name)
         {

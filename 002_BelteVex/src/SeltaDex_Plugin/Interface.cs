@@ -197,7 +197,7 @@ namespace SeltaDex
                 // Sort dicts by descending
                 dictAbsolute = dictAbsolute.OrderByDescending(x => x.Value).ToDictionary(x => x.Key, x => x.Value);
                 int i = 1;
-                double sevenPercent = dictAbsolute.Count / 5.0;
+                double itemsPerQuintile = dictAbsolute.Count / 5.0;
 
                 // Then save quintile values to quintile results
                 foreach (var item in dictAbsolute)
@@ -207,13 +207,13 @@ namespace SeltaDex
                                 p.Unit == item.Key.Unit && p.ResultAbsolute == item.Key.Absolute);
                     if (result != null)
                     {
-                        if (i <= Math.Round(sevenPercent))
+                        if (i <= Math.Round(itemsPerQuintile))
                             result.AbsoluteShareQuintile = 1;
-                        else if (i > Math.Round(sevenPercent) && i <= Math.Round(2 * sevenPercent))
+                        else if (i > Math.Round(itemsPerQuintile) && i <= Math.Round(2 * itemsPerQuintile))
                             result.AbsoluteShareQuintile = 2;
-                        else if (i > Math.Round(2 * sevenPercent) && i <= Math.Round(3 * sevenPercent))
+                        else if (i > Math.Round(2 * itemsPerQuintile) && i <= Math.Round(3 * itemsPerQuintile))
                             result.AbsoluteShareQuintile = 3;
-                        else if (i > Math.Round(3 * sevenPercent) && i <= Math.Round(4 * sevenPercent))
+                        else if (i > Math.Round(3 * itemsPerQuintile) && i <= Math.Round(4 * itemsPerQuintile))
                             result.AbsoluteShareQuintile = 4;
                         else
                             result.AbsoluteShareQuintile = 5;
@@ -223,7 +223,7 @@ namespace SeltaDex
 
                 dictIntensity = dictIntensity.OrderByDescending(x => x.Value).ToDictionary(x => x.Key, x => x.Value);
                 i = 1;
-                sevenPercent = dictIntensity.Count / 5.0;
+                itemsPerQuintile = dictIntensity.Count / 5.0;
                 foreach (var item in dictIntensity)
                 {
                     var result = results.FirstOrDefault(p => p.Class == item.Key.Class &&
@@ -231,13 +231,13 @@ namespace SeltaDex
                                 p.Unit == item.Key.Unit && p.ResultAbsolute == item.Key.Absolute);
                     if (result != null)
                     {
-                        if (i <= Math.Round(sevenPercent))
+                        if (i <= Math.Round(itemsPerQuintile))
                             result.IntensityQuintile = 1;
-                        else if (i > Math.Round(sevenPercent) && i <= Math.Round(2 * sevenPercent))
+                        else if (i > Math.Round(itemsPerQuintile) && i <= Math.Round(2 * itemsPerQuintile))
                             result.IntensityQuintile = 2;
-                        else if (i > Math.Round(2 * sevenPercent) && i <= Math.Round(3 * sevenPercent))
+                        else if (i > Math.Round(2 * itemsPerQuintile) && i <= Math.Round(3 * itemsPerQuintile))
                             result.IntensityQuintile = 3;
-                        else if (i > Math.Round(3 * sevenPercent) && i <= Math.Round(4 * sevenPercent))
+                        else if (i > Math.Round(3 * itemsPerQuintile) && i <= Math.Round(4 * itemsPerQuintile))
                             result.IntensityQuintile = 4;
                         else
                             result.IntensityQuintile = 5;

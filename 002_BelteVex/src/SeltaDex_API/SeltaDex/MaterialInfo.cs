@@ -52,10 +52,10 @@ namespace SeltaDex {
         /// <summary>
         /// Constructor used to populate a basic information on the material.
         /// </summary>
-        /// <param name="materiaId">Material identifier</param>
+        /// <param name="materialId">Material identifier</param>
         /// <param name="categoryId">Category identifier</param>
-        public MaterialInfo(int materiaId, int categoryId) {
-            this.MaterialId = materiaId;
+        public MaterialInfo(int materialId, int categoryId) {
+            this.MaterialId = materialId;
             this.CategorylId = categoryId;
         }
 
