@@ -294,7 +294,7 @@ namespace SeltaDex.HelperLibraries
                     }
                 }
                 
-                components[idx].ResultByVolume = components[idx].ResultAbsolute / gross_volume; 
+                components[idx].ResultByVolume = gross_volume > 0 ? components[idx].ResultAbsolute / gross_volume : 0;
 
                 if (validResult)
                 {
@@ -346,7 +346,7 @@ namespace SeltaDex.HelperLibraries
                 absQuints.Add(orderedAbsoluteMaterials[idx], 0);
                 relQuints.Add(orderedRelativeMaterials[idx], 0);
 
-                if (quintileCount <= Math.Round(materialsPerQuintile))
+                if (quintileCount <= Math.Max(1, Math.Round(materialsPerQuintile)))
                 {
                     absQuints[orderedAbsoluteMaterials[idx]] = 1;
                     relQuints[orderedRelativeMaterials[idx]] = 1;

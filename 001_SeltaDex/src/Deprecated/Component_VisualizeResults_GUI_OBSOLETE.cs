@@ -429,6 +429,7 @@ namespace SeltaDex.Deprecated
 
             if (!DA.GetDataTree(0, out lca_comps_tree) || lca_comps_tree.DataCount == 0)
             {
+                _lca_components.Clear();
                 _component_ids.Clear();
                 _component_geometry.Clear();
 
@@ -469,7 +470,11 @@ namespace SeltaDex.Deprecated
             _lca_components = lca_comps.Select(lca => lca.Value as Construction).ToList();
 
             // return if no result calculated
-            if (!_lca_components.Any(x => x.ResultAbsolute > 0)) return;
+            if (!_lca_components.Any(x => x.ResultAbsolute > 0))
+            {
+                _lca_components.Clear();
+                return;
+            }
 
             DA.GetDataList(1, inputColors);
             if (inputColors.Count > 2)

@@ -111,7 +111,7 @@ namespace SeltaDex.GUI
 
     private void _set_boundingbox()
     {
-      BoundingBox box = default(BoundingBox);
+      BoundingBox box = BoundingBox.Empty;
       if (this._displayValues.Count == this._component_geometry.Count)
       {
         for (int index = 0; index < this._component_geometry.Count; ++index)
@@ -486,6 +486,7 @@ namespace SeltaDex.GUI
       GH_Structure<GH_SeltaDex> data = new GH_Structure<GH_SeltaDex>();
       if (!DA.GetDataTree<GH_SeltaDex>(0, out data) || data.DataCount == 0)
       {
+        this._lca_components.Clear();
         this._clear_component();
         return;
       }
@@ -499,7 +500,11 @@ namespace SeltaDex.GUI
       {
         this._lca_components = list.Select(lca => lca.Value as Construction).ToList();
         if (!this._lca_components.Any(x => x.ResultAbsolute > 0.0))
+        {
+          this._lca_components.Clear();
+          this._clear_component();
           return;
+        }
 
         DA.GetDataList<Color>(1, source);
         _gradient = source.Count <= 2 ? new ColorGradient() : new ColorGradient(source);

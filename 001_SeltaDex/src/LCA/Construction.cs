@@ -148,6 +148,10 @@ namespace SeltaDex.LCA
                     element.Units = "mm";
                 }
             }
+
+            // Component quantity and units follow the first element, as in the constructor
+            ComponentQuantity = Elements[0].Quantity;
+            ComponentUnits = Elements[0].Units;
         }
     }
 }

@@ -136,7 +136,7 @@ namespace SeltaDex.Deprecated
             GH_SeltaDex lca_gh = new GH_SeltaDex();
             DA.GetData(0, ref lca_gh);
 
-            LCAProfile lca_profile = (LCAProfile)lca_gh.Value;
+            LCAProfile lca_profile = lca_gh.Value as LCAProfile;
 
             if (lca_profile == null)
             {

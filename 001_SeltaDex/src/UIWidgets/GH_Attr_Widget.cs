@@ -75,6 +75,7 @@ namespace SeltaDex.UIWidgets
         {
             StringFormat format = new StringFormat { LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter };
             graphics.DrawString(text ?? "", WidgetServer.Instance.DropdownFont, brush ?? Brushes.Black, rect, format);
+            format.Dispose();
         }
     }
 

@@ -66,6 +66,10 @@ namespace SeltaDex.UIWidgets
                     graphics.FillRectangle(Brushes.White, rect);
                     graphics.DrawRectangle(pen, rect);
                 }
+                header1.Dispose();
+                absblack.Dispose();
+                pen.Dispose();
+                drawFormat.Dispose();
             }
         }
 
@@ -89,7 +93,7 @@ namespace SeltaDex.UIWidgets
             Graphics graphics = args.Canvas.Graphics;
             StringFormat drawFormat = new StringFormat();
             drawFormat.Alignment = StringAlignment.Center;
-            Pen pen = new Pen(Brushes.Black);
+            Pen pen = Pens.Black;
             graphics.DrawRectangle(pen, this._contentBox);
             graphics.FillRectangle(Brushes.White, this._contentBox);
             int row = 0;
@@ -110,8 +114,11 @@ namespace SeltaDex.UIWidgets
                 ++row;
             }
             this._scrollBar.Render(args);
-            graphics.FillRectangle(new SolidBrush(Color.FromArgb(120, 80, 80, 80)), this._resizeBox);
-            graphics.DrawString("+", this.CustomFont ?? WidgetServer.Instance.DropdownFont, new SolidBrush(Color.FromArgb(255, 0, 0, 0)), this._resizeBox.Location.X + 5f, this._resizeBox.Location.Y - 3, drawFormat);
+            SolidBrush resizeBrush = new SolidBrush(Color.FromArgb(120, 80, 80, 80));
+            graphics.FillRectangle(resizeBrush, this._resizeBox);
+            graphics.DrawString("+", this.CustomFont ?? WidgetServer.Instance.DropdownFont, Brushes.Black, this._resizeBox.Location.X + 5f, this._resizeBox.Location.Y - 3, drawFormat);
+            resizeBrush.Dispose();
+            drawFormat.Dispose();
         }
     }
 }

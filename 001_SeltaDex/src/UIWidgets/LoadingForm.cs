@@ -28,7 +28,8 @@ namespace SeltaDex.UIWidgets
 
             System.Drawing.PointF canvasMidPoint = Grasshopper.Instances.ActiveCanvas.Viewport.ControlMidPoint;
             System.Drawing.Size controlSize = Grasshopper.Instances.ActiveCanvas.Size;
-            Location = new Point((int)canvasMidPoint.X, (int)canvasMidPoint.Y);
+            System.Drawing.Point screenMidPoint = Grasshopper.Instances.ActiveCanvas.PointToScreen(System.Drawing.Point.Round(canvasMidPoint));
+            Location = new Point(screenMidPoint.X, screenMidPoint.Y);
             Topmost = true;
 
             Label lblMessage = new Label { Text = Message };

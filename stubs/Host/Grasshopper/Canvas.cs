@@ -69,6 +69,9 @@ namespace Grasshopper.GUI.Canvas
         public GH_Viewport Viewport { get; }
         public Size Size => Bitmap.Size;
 
+        /// <summary>A control point on the screen: this canvas has no window, its corner stands at the screen's.</summary>
+        public Point PointToScreen(Point point) => point;
+
         /// <summary>The document shown on this canvas.</summary>
         public GH_Document Document { get; set; }
 

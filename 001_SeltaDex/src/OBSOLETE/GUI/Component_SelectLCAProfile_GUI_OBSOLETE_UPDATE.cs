@@ -422,7 +422,7 @@ namespace SeltaDex.GUI
 
             LCA.LCAProfile res = new LCA.LCAProfile();
 
-            if (_resources.Count > 0)
+            if (_resources.Count > 0 && _resources.Count <= _max_resources_in_dropdown)
             {
                 res = _resources[_lcaDrop0.Value];
             }
