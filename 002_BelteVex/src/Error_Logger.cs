@@ -123,7 +123,7 @@ namespace SeltaDex
             }
             catch (Exception ex)
             {
-                LogError("Failed to log dependencies.", ex.Message);
+                writer.WriteLine("Failed to log dependencies: " + ex.Message);
             }
         }
     }

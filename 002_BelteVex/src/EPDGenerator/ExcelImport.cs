@@ -62,6 +62,10 @@ namespace SeltaDex
                 for (int i = 1; i < sheet.LastRowNum + 1; i++)
                 {
                     var row = sheet.GetRow(i);
+                    if (row == null)
+                    {
+                        continue;
+                    }
                     var calculationResult = new CalculationResult();
                     calculationResult.Class = GetStringResult(row.GetCell(classIndex));
                     calculationResult.IFCMaterial = GetStringResult(row.GetCell(ifcMaterialIndex));
@@ -101,7 +105,7 @@ namespace SeltaDex
                         r.PercentOfTotal = Math.Round(r.ResultAbsolute * 100 / totalResultAbsolute, 1);
                     });
                 }
-                if (results.Count > 1)
+                if (totalResultAbsolute > 0D && results.Count > 1)
                 {
                     results.Last().PercentOfTotal = 100 - results.Take(results.Count - 1).Sum((CalculationResult r) => r.PercentOfTotal);
                 }
@@ -119,14 +123,15 @@ namespace SeltaDex
                 ms.Position = 0;
 
                 // HSSF for xls files, XSSF for xlsx files
-                XSSFWorkbook workbook = null;
+                IWorkbook workbook = null;
                 try
                 {
                     workbook = new XSSFWorkbook(ms); //Xlsx
                 }
                 catch
                 {
-                    return results;
+                    ms.Position = 0;
+                    workbook = new HSSFWorkbook(ms); //Xls
                 }
 
                 var sheet = workbook.GetSheetAt(0);
@@ -137,19 +142,18 @@ namespace SeltaDex
 
                 // Header
                 var header = sheet.GetRow(0);
-                List<string> headerCells = new List<string>();
-                foreach (var h in header.Cells)
-                {
-                    headerCells.Add(h.StringCellValue);
-                }
 
                 for (int i = 1; i < sheet.LastRowNum + 1; i++)
                 {
                     var row = sheet.GetRow(i);
+                    if (row == null)
+                    {
+                        continue;
+                    }
                     var calculationResult = new CalculationResult2();
                     for (int k = 0; k < row.Cells.Count; k++)
                     {
-                        calculationResult.Values.Add(headerCells[row.Cells[k].ColumnIndex], GetResult(row.Cells[k]));
+                        calculationResult.Values[GetStringResult(header.GetCell(row.Cells[k].ColumnIndex))] = GetResult(row.Cells[k]);
                     }
                     results.Add(calculationResult);
                 }
@@ -168,7 +172,7 @@ namespace SeltaDex
 
         private static double GetNumericResult(IRow row, int index)
         {
-            if (index > 0)
+            if (index >= 0)
             {
                 var cell = row.GetCell(index);
                 if (cell != null && cell.CellType == CellType.Numeric)
@@ -190,7 +194,7 @@ namespace SeltaDex
 
         private static string GetStringResult(IRow row, int index)
         {
-            if (index > 0)
+            if (index >= 0)
             {
                 var cell = row.GetCell(index);
                 if (cell != null && cell.CellType == CellType.String)

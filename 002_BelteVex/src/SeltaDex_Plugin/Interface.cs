@@ -207,7 +207,7 @@ namespace SeltaDex
                                 p.Unit == item.Key.Unit && p.ResultAbsolute == item.Key.Absolute);
                     if (result != null)
                     {
-                        if (i <= Math.Round(itemsPerQuintile))
+                        if (i <= Math.Max(1, Math.Round(itemsPerQuintile)))
                             result.AbsoluteShareQuintile = 1;
                         else if (i > Math.Round(itemsPerQuintile) && i <= Math.Round(2 * itemsPerQuintile))
                             result.AbsoluteShareQuintile = 2;
@@ -231,7 +231,7 @@ namespace SeltaDex
                                 p.Unit == item.Key.Unit && p.ResultAbsolute == item.Key.Absolute);
                     if (result != null)
                     {
-                        if (i <= Math.Round(itemsPerQuintile))
+                        if (i <= Math.Max(1, Math.Round(itemsPerQuintile)))
                             result.IntensityQuintile = 1;
                         else if (i > Math.Round(itemsPerQuintile) && i <= Math.Round(2 * itemsPerQuintile))
                             result.IntensityQuintile = 2;
@@ -393,6 +393,7 @@ namespace SeltaDex
         {
             try
             {
+                AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                 
                 string directory = Environment.ExpandEnvironmentVariables("%Appdata%") + "\\SeltaDex";
@@ -412,6 +413,7 @@ namespace SeltaDex
         {
             try
             {
+                AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(CurrentDomain_AssemblyResolve);
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 
                 string directory = Environment.ExpandEnvironmentVariables("%Appdata%") + "\\SeltaDex";

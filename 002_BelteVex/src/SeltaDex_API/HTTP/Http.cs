@@ -161,6 +161,7 @@ namespace SeltaDex
                         return user;
                     }
                 }
+                resp.Close();
                 return null;
             }
             System.Windows.Forms.MessageBox.Show("No internet connection", "SeltaDex");
@@ -607,7 +608,7 @@ namespace SeltaDex
             {
                 using (Stream stream = GetFileHttpTask(materials_url, out HttpStatusCode statusCode))
                 {
-                    if (statusCode == HttpStatusCode.Unauthorized)
+                    if (statusCode == HttpStatusCode.Unauthorized || stream == null)
                     {
                         return false;
                     }
@@ -638,7 +639,7 @@ namespace SeltaDex
             {
                 using (Stream stream = GetFileHttpTask(benchmark_url, out HttpStatusCode statusCode))
                 {
-                    if (statusCode == HttpStatusCode.Unauthorized)
+                    if (statusCode == HttpStatusCode.Unauthorized || stream == null)
                     {
                         return false;
                     }
@@ -668,7 +669,7 @@ namespace SeltaDex
             {
                 using (Stream stream = GetFileHttpTask(benchmark2_url, out HttpStatusCode statusCode))
                 {
-                    if (statusCode == HttpStatusCode.Unauthorized)
+                    if (statusCode == HttpStatusCode.Unauthorized || stream == null)
                     {
                         return false;
                     }
@@ -716,6 +717,10 @@ namespace SeltaDex
                     request.Method = Method.GET;
 
                     var response = client.DownloadData(request);
+                    if (response == null)
+                    {
+                        return 2;
+                    }
                     File.WriteAllBytes(temppath, response);
 
                     string fileContent = File.ReadAllText(temppath);
